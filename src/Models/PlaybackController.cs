@@ -9,7 +9,6 @@
  * stopped.
  */
 using Catel;
-using Catel.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

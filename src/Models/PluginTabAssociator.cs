@@ -5,7 +5,6 @@ using System.Xml;
 using System.Collections.Generic;
 using Catel;
 using Catel.Data;
-using Catel.Runtime.Serialization;
 
 namespace BraleLin.Models
 {
