@@ -247,6 +247,7 @@ namespace BraleLin.Models
         public void CancelEdit()
         {
             _memento?.Restore(this);
+            _memento = null;
         }
         #endregion
 

@@ -100,6 +100,7 @@ namespace BraleLin.Models
     public void CancelEdit()
     {
       _memento?.Restore(this);
+      _memento = null;
     }
 
     static readonly string s_specialButtonsRepository = "SpecialButtonsRepository";

@@ -246,6 +246,7 @@ namespace BraleLin.Models
     public void CancelEdit()
     {
       _memento?.Restore(this);
+      _memento = null;
     }
 
     class TabModelRepositoryMemento

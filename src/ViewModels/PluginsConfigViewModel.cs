@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows.Data;
 using Catel;
+using Catel.Data;
 using Catel.MVVM;
 using BraleLin.Models;
 

@@ -3,8 +3,6 @@ using Catel;
 using Catel.Data;
 using Catel.IoC;
 using Catel.MVVM;
-using Catel.Collections;
-using Catel.Runtime.Serialization.Xml;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using BraleLin.Models;
 using Catel;
 using Catel.Data;
 using Catel.MVVM;
-using Catel.Collections;
-using Catel.Runtime.Serialization.Xml;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Catel;
 using Catel.IoC;
+using Catel.Data;
 using Catel.MVVM;
 using BraleLin.Models;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using Catel;
+using Catel.Data;
 using Catel.MVVM;
 using Catel.Windows;
 using BraleLin.GPIEvents.Implementations;

@@ -81,6 +81,11 @@ namespace Catel.Data
             });
         }
 
+        internal PropertyData FindRegisteredProperty(string name)
+        {
+            return GetRegisteredProperties(GetType()).FirstOrDefault(p => p.Name == name);
+        }
+
         protected T GetValue<T>(PropertyData property)
         {
             object value;
@@ -137,13 +142,11 @@ namespace Catel.Data
         }
 
         #region IEditableObject
+        /// <summary>
+        /// A second BeginEdit takes a new backup, so a cancel restores what the latest edit began with.
+        /// </summary>
         void IEditableObject.BeginEdit()
         {
-            if (_backup != null)
-            {
-                return;
-            }
-
             lock (_lock)
             {
                 _backup = GetRegisteredProperties(GetType())

@@ -1,0 +1,109 @@
+using System.Linq;
+using System.Threading.Tasks;
+using BraleLin.Models;
+using BraleLin.ViewModels;
+using Catel.IoC;
+using Catel.MVVM;
+using Xunit;
+
+namespace BraleLin.Tests
+{
+    public class ViewModelTests
+    {
+        private readonly Repositories _repos = new Repositories();
+        private readonly GridModel _grid = new GridModel();
+        private readonly IViewModelFactory _factory;
+
+        public ViewModelTests()
+        {
+            var locator = new ServiceLocator();
+            locator.RegisterType(typeof(TabModelRepository), l => _repos.Tabs);
+            locator.RegisterType(typeof(PluginTabAssociator), l => _repos.Associator);
+            locator.RegisterType(typeof(GridModel), l => _grid);
+            _factory = locator.ResolveType<IViewModelFactory>();
+        }
+
+        [Fact]
+        public async Task TabsDialog_AddingATabCopiesTheSelectedTabsPlacementsAndCancelDropsIt()
+        {
+            var plugin = _repos.AddViewPlugin();
+            var first = _repos.Tabs.AddModel();
+            _repos.Associator.GetPluginTabModel(plugin, first).Row = 3;
+            var viewModel = _factory.CreateViewModel<TabConfigViewModel>(null);
+            Assert.Same(first, viewModel.SelectedTab);
+
+            viewModel.AddTabCommand.Execute();
+
+            var added = _repos.Tabs.Models.Last();
+            Assert.Equal(3, _repos.Associator.GetPluginTabModel(plugin, added).Row);
+
+            Assert.True(await viewModel.CancelViewModelAsync());
+            Assert.Equal(new[] { first.Id }, _repos.Tabs.Models.Select(t => t.Id));
+        }
+
+        [Fact]
+        public async Task TabsDialog_CancelReturnsToTheTabsItWasOpenedWith()
+        {
+            await _factory.CreateViewModel<TabConfigViewModel>(null).CancelViewModelAsync();
+            var loaded = _repos.Tabs.AddModel();
+
+            var viewModel = _factory.CreateViewModel<TabConfigViewModel>(null);
+            viewModel.RemoveTabCommand.Execute();
+            await viewModel.CancelViewModelAsync();
+
+            Assert.Equal(new[] { loaded.Id }, _repos.Tabs.Models.Select(t => t.Id));
+        }
+
+        [Fact]
+        public async Task GridDialog_WritesThroughToTheGridAndCancelRestoresIt()
+        {
+            var viewModel = _factory.CreateViewModel<GridConfigViewModel>(null);
+
+            viewModel.RowsCount = 4;
+            viewModel.ColumnsCount = 2;
+            Assert.Equal((4, 2), (_grid.RowsCount, _grid.ColumnsCount));
+
+            await viewModel.CancelViewModelAsync();
+            Assert.Equal((1, 1), (_grid.RowsCount, _grid.ColumnsCount));
+            Assert.Equal(1, viewModel.RowsCount);
+        }
+
+        [Fact]
+        public async Task GridDialog_ASavedValueIsWhatALaterCancelReturnsTo()
+        {
+            var saved = _factory.CreateViewModel<GridConfigViewModel>(null);
+            saved.RowsCount = 4;
+            await saved.SaveViewModelAsync();
+
+            var cancelled = _factory.CreateViewModel<GridConfigViewModel>(null);
+            cancelled.RowsCount = 7;
+            await cancelled.CancelViewModelAsync();
+
+            Assert.Equal(4, _grid.RowsCount);
+        }
+
+        [Fact]
+        public void ModelChanges_ReachTheViewModel()
+        {
+            var viewModel = _factory.CreateViewModel<GridConfigViewModel>(null);
+
+            _grid.ColumnsCount = 6;
+
+            Assert.Equal(6, viewModel.ColumnsCount);
+        }
+
+        [Fact]
+        public void Factory_HandsTheContextToTheConstructorThatTakesIt()
+        {
+            var plugin = _repos.AddViewPlugin();
+            var tab = _repos.Tabs.AddModel();
+            var placement = _repos.Associator.GetPluginTabModel(plugin, tab);
+            placement.Column = 2;
+
+            var decorator = _factory.CreateViewModel<TabDecoratorViewModel<ViewPluginModel>>(System.Tuple.Create(plugin, placement));
+
+            Assert.Same(plugin, decorator.ViewModel);
+            Assert.Equal(2, decorator.Column);
+        }
+    }
+}
