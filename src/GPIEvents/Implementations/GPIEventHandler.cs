@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using SLGPISERVERDLib;
+
+namespace BraleLin.GPIEvents.Implementations
+{
+    /// <summary>
+    /// Reaches the GPI server device, as the earlier MainWindow does.
+    /// </summary>
+    internal static class GPIEventHandler
+    {
+        private static readonly Guid s_gpiManagerClsid = new Guid("01C24032-4ABD-4750-9507-C248814E6759");
+
+        /// <summary>
+        /// The GPI manager, or null where no GPI server is installed.
+        /// </summary>
+        public static SLGPIMgr CreateGPIManager()
+        {
+            try
+            {
+                var gpiMgr = (SLGPIMgr)Activator.CreateInstance(Type.GetTypeFromCLSID(s_gpiManagerClsid));
+                gpiMgr.Rescan(1);
+                return gpiMgr;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The names of the GPI inputs the GPI manager reports; empty where there is none.
+        /// </summary>
+        public static List<string> GPIEventNames()
+        {
+            var names = new List<string>();
+            var gpiMgr = CreateGPIManager();
+            if (gpiMgr == null)
+            {
+                return names;
+            }
+
+            try
+            {
+                gpiMgr.GetCountOfGPIs(out int count);
+                for (int i = 0; i < count; i++)
+                {
+                    gpiMgr.GetGPIInfoByIndex(i, out string name, out CGPITypes type, out int channel);
+                    if (!string.IsNullOrEmpty(name))
+                    {
+                        names.Add(name);
+                    }
+                }
+            }
+            catch
+            {
+            }
+            return names;
+        }
+    }
+}
