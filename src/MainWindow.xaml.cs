@@ -1136,7 +1136,7 @@ namespace BraleLin
 				}
 				else
 				{
-					titlePluginWithGui.GetGUIControl(ref panel);
+					titlePluginWithGui.GetGUIControl(out panel);
 					var stackPanel = new StackPanel();
 					stackPanel.Background = SystemColors.WindowBrush;
 					stackPanel.VerticalAlignment = VerticalAlignment.Stretch;

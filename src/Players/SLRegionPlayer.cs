@@ -68,7 +68,7 @@ namespace BraleLin.Players
 			_titleRegion = (_titleTarget as ISLTitleSurface)?
                 .CreateTitleRectRegion(_resourceHolder, 
                                        regionTotalBufSize, 
-                                       regionTotalBufSize);
+                                       regionTotalBufSize) as ISLTitleRegion;
 			if (_titleRegion == null)
 			{
 				throw new InvalidOperationException("Unable to create title region");
@@ -93,10 +93,10 @@ namespace BraleLin.Players
 			if ((titleRegion != null) && (titleTarget != null))
 			{
 				CSLTitleRegionPlacementFlds titleRegionParamsFlags =
-					CSLTitleRegionPlacementFlds.SLTRP_Position |
-					CSLTitleRegionPlacementFlds.SLTRP_Alfa |
-					CSLTitleRegionPlacementFlds.SLTRP_ShotsTime |
-					CSLTitleRegionPlacementFlds.SLTRP_ZOrder;
+					CSLTitleRegionPlacementFlds.SLTRG_XYPosition |
+					CSLTitleRegionPlacementFlds.SLTRG_Alfa |
+					CSLTitleRegionPlacementFlds.SLTRG_ShowLastHalfShot | CSLTitleRegionPlacementFlds.SLTRG_CurrShot |
+					CSLTitleRegionPlacementFlds.SLTRG_ZOrder;
 				CSLTitleRegionPlacementFlds
 					setTitleRegionParamsFlags = CSLTitleRegionPlacementFlds.SLTRG_All;
 				CTargetParams targetParams = titleTarget.GetTargetParams();
@@ -139,9 +139,9 @@ namespace BraleLin.Players
 				uint uiSinceStart = 0;
 				uint uiUntilFinish = 0;
 				CSLTitleRegionPlacementFlds titleRegionParamsFlags =
-					CSLTitleRegionPlacementFlds.SLTRP_Alfa |
-					CSLTitleRegionPlacementFlds.SLTRP_ShotsTime |
-					CSLTitleRegionPlacementFlds.SLTRP_ZOrder;
+					CSLTitleRegionPlacementFlds.SLTRG_Alfa |
+					CSLTitleRegionPlacementFlds.SLTRG_ToAlfa |
+					CSLTitleRegionPlacementFlds.SLTRG_ZOrder;
 				CSLTitleRegionPlacementFlds setTitleRegionParamsFlags =
 					CSLTitleRegionPlacementFlds.SLTRG_All;
 				CRegionInfo regionInfo;

@@ -211,7 +211,7 @@ namespace BraleLin.ViewModels
     {
       try
       {
-        if (PlaybackController.PlaybackState == PlaybackController.enumPlaybackState.Stopped)
+        if (PlaybackController.PlaybackState == PlaybackController.enumPlaybackState.Stop)
         {
           bool startAnimator = true;
           PluginModel.TitlePlugin?.ShowRunTimeConfigDialog(ApplicationExtensions.GetActiveWindow(Application.Current), true, out startAnimator);
@@ -224,7 +224,7 @@ namespace BraleLin.ViewModels
         }
         else
         {
-          if (PlaybackController.TakeState == PlaybackController.enumTakeState.Taken || PlaybackController.TakeState == PlaybackController.enumTakeState.Stopped)
+          if (PlaybackController.TakeState == PlaybackController.enumTakeState.Taken || PlaybackController.TakeState == PlaybackController.enumTakeState.NotSupported)
           {
             PlaybackController.Stop();
           }
@@ -372,7 +372,7 @@ namespace BraleLin.ViewModels
 
     public void UnclickButton()
     {
-      if (PlaybackController.PlaybackState != PlaybackController.enumPlaybackState.Stopped && PlaybackController.TakeState != PlaybackController.enumTakeState.Taken)
+      if (PlaybackController.PlaybackState != PlaybackController.enumPlaybackState.Stop && PlaybackController.TakeState != PlaybackController.enumTakeState.Taken)
         Abort();
     }
 
@@ -418,8 +418,8 @@ namespace BraleLin.ViewModels
       var PlaybackController = sender as PlaybackController;
       if (PlaybackController != null)
       {
-        AbortAllowed = PlaybackController.PlaybackState != PlaybackController.enumPlaybackState.Stopped;
-        if (PlaybackController.PlaybackState == PlaybackController.enumPlaybackState.Stopped)
+        AbortAllowed = PlaybackController.PlaybackState != PlaybackController.enumPlaybackState.Stop;
+        if (PlaybackController.PlaybackState == PlaybackController.enumPlaybackState.Stop)
         {
           ButtonBackground = SystemColors.ControlBrush;
           ButtonForeground = SystemColors.ControlTextBrush;

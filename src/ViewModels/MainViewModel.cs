@@ -28,6 +28,7 @@ namespace BraleLin.ViewModels
         IUIVisualizerService _uiVisualizerService;
         IStartUpInfoProvider _startupInfoProvider;
         PlayersBuilder _playersBuilder;
+        SLBoardsManager _slBoardsManager;
         FifoPool _fifoPool;
         SLGetVHLInfoNS.SLGetVHLInfo _getVhlInfo;
         IViewModelFactory _vmFactory;
@@ -474,6 +475,13 @@ namespace BraleLin.ViewModels
             if (Started)
                 return;//should never happen the button is disabled
 
+            var board = Model.OptionsModel.BoardModel;
+            if (!_slBoardsManager.CheckDeviceSecurity(board.BoardType, board.TitleTargetName))
+            {
+                _msgService.ShowAsync(string.Format(StringResources.Error_NoRegistration, board.TitleTargetName), Title, MessageButton.OK, MessageImage.Error);
+                return;
+            }
+
             try
             {
                 Cursor = Cursors.Wait;
@@ -646,7 +654,8 @@ namespace BraleLin.ViewModels
             IStartUpInfoProvider startupInfoProvider,
             GPIEventManager gpiManager,
             ShortCutManager shortCutManager,
-            SpecialButtonsProcessor specBtnProcessor)
+            SpecialButtonsProcessor specBtnProcessor,
+            SLBoardsManager slBoardsManager)
         {
             Argument.IsNotNull(() => uiVisualizerService);
             Argument.IsNotNull(() => model);
@@ -660,6 +669,7 @@ namespace BraleLin.ViewModels
             Argument.IsNotNull(()=> gpiManager);
             Argument.IsNotNull(()=> shortCutManager);
             Argument.IsNotNull(()=> specBtnProcessor);
+            Argument.IsNotNull(() => slBoardsManager);
 
             LoadPositions();
 
@@ -674,6 +684,7 @@ namespace BraleLin.ViewModels
             _GPIEventManager = gpiManager;
             _shortCutManager = shortCutManager;
             _specBtnProcessor = specBtnProcessor;
+            _slBoardsManager = slBoardsManager;
 
             Model = model;
             StartCommand = new Command(OnStartCommandExecute, OnStartCommandCanExecute);

@@ -20,7 +20,7 @@ namespace TitlePluginsInterfaces
 
         /// <summary>
         /// Frames are played in pairs, so a FIFO holds at least two buffers. Playback may begin
-        /// once half of them (at least two) are ready.
+        /// once half of them (at least two) have been ready: ReadyToGoEvent then stays set until Reset.
         /// </summary>
         public Fifo(int size, uint width, uint height)
         {
@@ -131,6 +131,7 @@ namespace TitlePluginsInterfaces
                     _free.Push(_ready.Dequeue().Value);
                 }
                 LastReadyTakenFrame = -1;
+                _readyToGoEvent.Reset();
                 UpdateEvents();
                 Monitor.PulseAll(_lock);
             }
@@ -139,7 +140,10 @@ namespace TitlePluginsInterfaces
         private void UpdateEvents()
         {
             SetState(_hasReadyEvent, _ready.Count > 0);
-            SetState(_readyToGoEvent, _ready.Count >= _readyToGoCount);
+            if (_ready.Count >= _readyToGoCount)
+            {
+                _readyToGoEvent.Set();
+            }
             SetState(_fullEvent, _free.Count == 0);
         }
 
