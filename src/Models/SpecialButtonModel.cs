@@ -100,7 +100,8 @@ namespace BraleLin.Models
     {
       return new SpecialButtonModel(Name)
       {
-        ShortCut = (TitlePluginsInterfaces.ShortCutKey)ShortCut.Clone()
+        ShortCut = (TitlePluginsInterfaces.ShortCutKey)ShortCut.Clone(),
+        GPIEventName = GPIEventName
       };
     }
 

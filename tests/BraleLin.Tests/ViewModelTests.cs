@@ -12,6 +12,7 @@ namespace BraleLin.Tests
     {
         private readonly Repositories _repos = new Repositories();
         private readonly GridModel _grid = new GridModel();
+        private readonly PreviewModel _preview = new PreviewModel();
         private readonly IViewModelFactory _factory;
 
         public ViewModelTests()
@@ -20,6 +21,7 @@ namespace BraleLin.Tests
             locator.RegisterType(typeof(TabModelRepository), l => _repos.Tabs);
             locator.RegisterType(typeof(PluginTabAssociator), l => _repos.Associator);
             locator.RegisterType(typeof(GridModel), l => _grid);
+            locator.RegisterType(typeof(PreviewModel), l => _preview);
             _factory = locator.ResolveType<IViewModelFactory>();
         }
 
@@ -80,6 +82,58 @@ namespace BraleLin.Tests
             await cancelled.CancelViewModelAsync();
 
             Assert.Equal(4, _grid.RowsCount);
+        }
+
+        [Fact]
+        public async Task PreviewDialog_KeepsItsValuesOnOkAndRestoresThemOnCancel()
+        {
+            var saved = _factory.CreateViewModel<PreviewConfigViewModel>(null);
+            saved.ShowPreview = true;
+            saved.Row = 2;
+            saved.ColumnSpan = 3;
+            await saved.SaveViewModelAsync();
+
+            var cancelled = _factory.CreateViewModel<PreviewConfigViewModel>(null);
+            cancelled.ShowPreview = false;
+            cancelled.Row = 5;
+            await cancelled.CancelViewModelAsync();
+
+            Assert.Equal((true, 2, 3), (_preview.ShowPreview, _preview.Row, _preview.ColumnSpan));
+        }
+
+        [Fact]
+        public void TabPlacement_ShowsOrHidesThePluginOnATabAndCopiesItsCellToAllTabs()
+        {
+            var plugin = _repos.AddViewPlugin();
+            var first = _repos.Tabs.AddModel();
+            var second = _repos.Tabs.AddModel();
+            var onFirst = _factory.CreateViewModel<PluginTabAssociationViewModel>(System.Tuple.Create((PluginModelBase)plugin, first));
+            var onSecond = _factory.CreateViewModel<PluginTabAssociationViewModel>(System.Tuple.Create((PluginModelBase)plugin, second));
+
+            onSecond.IsAssociated = false;
+            onFirst.Row = 2;
+            onFirst.ColumnSpan = 3;
+            onFirst.CopyToAllTabsCommand.Execute();
+
+            Assert.Empty(_repos.Associator.GetAssociatedPlugins(second));
+            Assert.Equal((2, 3, false), (onSecond.Row, onSecond.ColumnSpan, onSecond.IsAssociated));
+            Assert.Equal(2, _repos.Associator.GetPluginTabModel(plugin, second).Row);
+        }
+
+        [Fact]
+        public void TabPlacement_AssociatesAPluginThatHasNoPlaceOnTheTabYet()
+        {
+            var tab = _repos.Tabs.AddModel();
+            var plugin = _repos.AddViewPlugin();
+            _repos.Associator.RemoveAssociation(plugin, tab);
+            var placement = _factory.CreateViewModel<PluginTabAssociationViewModel>(System.Tuple.Create((PluginModelBase)plugin, tab));
+            Assert.False(placement.IsAssociated);
+
+            placement.IsAssociated = true;
+            placement.Column = 1;
+
+            Assert.Equal(new PluginModelBase[] { plugin }, _repos.Associator.GetAssociatedPlugins(tab));
+            Assert.Equal(1, _repos.Associator.GetPluginTabModel(plugin, tab).Column);
         }
 
         [Fact]

@@ -1,0 +1,12 @@
+using Catel.Windows;
+
+namespace BraleLin.Views
+{
+    internal partial class TabConfigView : DataWindow
+    {
+        public TabConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BraleLin.Views
+{
+    internal partial class TabPlacementView : UserControl
+    {
+        public TabPlacementView()
+        {
+            InitializeComponent();
+        }
+    }
+}
