@@ -12,6 +12,15 @@ namespace BraleLin.ViewModels
 
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
+            switch (item)
+            {
+                case AnimatorTabDecoratorViewModel _:
+                    return AniamatorTemplate;
+                case ViewPluginTabDecoratorViewModel _:
+                    return ViewPluginTemplate;
+                case PreviewViewModel _:
+                    return PreviewTemplate;
+            }
             return base.SelectTemplate(item, container);
         }
     }
