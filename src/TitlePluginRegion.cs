@@ -13,10 +13,11 @@ using System.Threading;
 using TitlePluginsInterfaces;
 using TitlePluginsInterfaces.Events;
 using TitlePluginsInterfaces.Interfaces;
+using static BraleLin.Models.PlaybackController;
 
 namespace BraleLin
 {
-    public class TitlePluginRegion : IPlaybackController, IFifoPlayer
+    internal class TitlePluginRegion : IPlaybackController, IFifoPlayer
     {
         #region Members
         /// <summary>

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 
-using CalroZo;
+using SLGPISERVERDLib;
 using TitlePluginsInterfaces;
 
 
