@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -43,15 +44,7 @@ namespace BraleLin.Views
         /// Rows of a tab's grid.
         /// </summary>
         public static readonly DependencyProperty RowsCountProperty = DependencyProperty.RegisterAttached(
-            "RowsCount", typeof(int), typeof(MainView), new PropertyMetadata(0, (d, e) =>
-            {
-                var grid = (Grid)d;
-                grid.RowDefinitions.Clear();
-                for (int i = 0; i < (int)e.NewValue; i++)
-                {
-                    grid.RowDefinitions.Add(new RowDefinition());
-                }
-            }));
+            "RowsCount", typeof(int), typeof(MainView), new PropertyMetadata(0, (d, e) => Fill(((Grid)d).RowDefinitions, (int)e.NewValue)));
 
         public static int GetRowsCount(Grid grid) => (int)grid.GetValue(RowsCountProperty);
 
@@ -61,19 +54,20 @@ namespace BraleLin.Views
         /// Columns of a tab's grid.
         /// </summary>
         public static readonly DependencyProperty ColumnsCountProperty = DependencyProperty.RegisterAttached(
-            "ColumnsCount", typeof(int), typeof(MainView), new PropertyMetadata(0, (d, e) =>
-            {
-                var grid = (Grid)d;
-                grid.ColumnDefinitions.Clear();
-                for (int i = 0; i < (int)e.NewValue; i++)
-                {
-                    grid.ColumnDefinitions.Add(new ColumnDefinition());
-                }
-            }));
+            "ColumnsCount", typeof(int), typeof(MainView), new PropertyMetadata(0, (d, e) => Fill(((Grid)d).ColumnDefinitions, (int)e.NewValue)));
 
         public static int GetColumnsCount(Grid grid) => (int)grid.GetValue(ColumnsCountProperty);
 
         public static void SetColumnsCount(Grid grid, int value) => grid.SetValue(ColumnsCountProperty, value);
+
+        private static void Fill<TDefinition>(IList<TDefinition> definitions, int count) where TDefinition : new()
+        {
+            definitions.Clear();
+            for (int i = 0; i < count; i++)
+            {
+                definitions.Add(new TDefinition());
+            }
+        }
 
         /// <summary>
         /// The preview and plug-in controls are single instances that several tabs show; the tab
