@@ -77,9 +77,8 @@ namespace Catel.Services
         public bool? ShowDialog<TViewModel>(object model = null) where TViewModel : IViewModel
         {
             var viewModel = _viewModelFactory.CreateViewModel(typeof(TViewModel), model);
-            var viewModelTypeName = typeof(TViewModel).FullName;
-            var viewTypeName = viewModelTypeName.Replace(".ViewModels.", ".Views.")
-                .Substring(0, viewModelTypeName.Length - "Model".Length);
+            var viewTypeName = typeof(TViewModel).FullName.Replace(".ViewModels.", ".Views.");
+            viewTypeName = viewTypeName.Substring(0, viewTypeName.Length - "Model".Length);
             var viewType = typeof(TViewModel).Assembly.GetType(viewTypeName) ??
                 throw new InvalidOperationException($"There is no view '{viewTypeName}'.");
 
@@ -116,7 +115,10 @@ namespace Catel.Services
             var dialog = CreateDialog();
             dialog.Filter = Filter;
             dialog.FileName = FileName;
-            dialog.InitialDirectory = InitialDirectory;
+            if (InitialDirectory != null)
+            {
+                dialog.InitialDirectory = InitialDirectory;
+            }
             if (dialog.ShowDialog(Application.Current.GetActiveWindow()) != true)
             {
                 return false;
