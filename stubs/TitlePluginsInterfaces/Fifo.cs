@@ -20,7 +20,7 @@ namespace TitlePluginsInterfaces
 
         /// <summary>
         /// Frames are played in pairs, so a FIFO holds at least two buffers. Playback may begin
-        /// once half of them (at least two) have been ready: ReadyToGoEvent then stays set until Reset.
+        /// once half of them (at least two) have been ready: ReadyToGoEvent then stays set.
         /// </summary>
         public Fifo(int size, uint width, uint height)
         {
@@ -119,24 +119,6 @@ namespace TitlePluginsInterfaces
             }
         }
 
-        /// <summary>
-        /// Drops the frames not yet played, as an abort needs.
-        /// </summary>
-        public void Reset()
-        {
-            lock (_lock)
-            {
-                while (_ready.Count > 0)
-                {
-                    _free.Push(_ready.Dequeue().Value);
-                }
-                LastReadyTakenFrame = -1;
-                _readyToGoEvent.Reset();
-                UpdateEvents();
-                Monitor.PulseAll(_lock);
-            }
-        }
-
         private void UpdateEvents()
         {
             SetState(_hasReadyEvent, _ready.Count > 0);
@@ -164,7 +146,7 @@ namespace TitlePluginsInterfaces
     }
 
     /// <summary>
-    /// Hands out the FIFOs of one working session: Initialize fixes their size and the output frame
+    /// Hands out the FIFOs of one working session: Initialize fixes their size for the output frame
     /// rate, Deinitialize releases every FIFO handed out.
     /// </summary>
     public class FifoPool
@@ -174,8 +156,6 @@ namespace TitlePluginsInterfaces
         public bool IsInitialized { get; private set; }
 
         public int FifoSize { get; private set; }
-
-        public double FrameRate { get; private set; }
 
         public void Initialize(int fifoSize, double frameRate)
         {
@@ -187,7 +167,6 @@ namespace TitlePluginsInterfaces
             lock (_fifos)
             {
                 FifoSize = fifoSize;
-                FrameRate = frameRate;
                 IsInitialized = true;
             }
         }
