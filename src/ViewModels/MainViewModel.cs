@@ -565,9 +565,9 @@ namespace BraleLin.ViewModels
         private void OnViewPluginsConfigCommandExecute()
         {
             bool? dialogRes = _uiVisualizerService.ShowDialog<ViewPluginsConfigViewModel>();
+            CreateViewModels();
             if (dialogRes.HasValue && dialogRes.Value)
             {
-                CreateViewModels();
                 Unsaved = true;
             }
         }
@@ -579,9 +579,9 @@ namespace BraleLin.ViewModels
         private void OnLayoutConfigCommandExecute()
         {
             bool? dialogRes = _uiVisualizerService.ShowDialog<TitlePluginsConfigViewModel>();
+            CreateViewModels();
             if (dialogRes.HasValue && dialogRes.Value)
             {
-                CreateViewModels();
                 Unsaved = true;
             }
         }
@@ -622,9 +622,9 @@ namespace BraleLin.ViewModels
         private void OnTabsConfigCommandExecute()
         {
             bool? dialogRes = _uiVisualizerService.ShowDialog<TabConfigViewModel>();
+            CreateViewModels();
             if (dialogRes.HasValue && dialogRes.Value)
             {
-                CreateViewModels();
                 Unsaved = true;
             }
         }

@@ -109,7 +109,8 @@ namespace BraleLin.ViewModels
 
         private void OnSelectedTitleTargetNameChanged()
         {
-            BoardModel.TitleTargetName = SelectedTitleTargetName ?? BoardModel.TitleTargetName;
+            if (SLBoardType == BoardModel.BoardType)
+                BoardModel.TitleTargetName = SelectedTitleTargetName ?? BoardModel.TitleTargetName;
         }
 
         public SLBoardModel BoardModel

@@ -18,7 +18,15 @@ namespace BraleLin.ViewModels
         public static readonly PropertyData HasSelectedTabProperty = RegisterProperty(
             nameof(HasSelectedTab), typeof(bool));
 
-        private PluginTabAssociator _associator;
+        public static readonly PropertyData AssociatorProperty = RegisterProperty(
+            nameof(Associator), typeof(PluginTabAssociator));
+
+        [Model]
+        public PluginTabAssociator Associator
+        {
+            get { return GetValue<PluginTabAssociator>(AssociatorProperty); }
+            private set { SetValue(AssociatorProperty, value); }
+        }
 
         [Model]
         public TabModelRepository TabModelRepo
@@ -69,7 +77,7 @@ namespace BraleLin.ViewModels
 
             if (SelectedTab != null)
             {
-                _associator.CopyAssociations(SelectedTab, tabModel);
+                Associator.CopyAssociations(SelectedTab, tabModel);
             }
 
             if (TabModels.Count == 1)
@@ -92,7 +100,7 @@ namespace BraleLin.ViewModels
             Argument.IsNotNull(nameof(tabModelRepo), tabModelRepo);
             Argument.IsNotNull(nameof(associator), associator);
 
-            _associator = associator;
+            Associator = associator;
 
             TabModelRepo = tabModelRepo;
 

@@ -41,19 +41,23 @@ namespace BraleLin.Tests
 
             Assert.True(await viewModel.CancelViewModelAsync());
             Assert.Equal(new[] { first.Id }, _repos.Tabs.Models.Select(t => t.Id));
+            Assert.Null(_repos.Associator.GetPluginTabModel(plugin, added));
         }
 
         [Fact]
-        public async Task TabsDialog_CancelReturnsToTheTabsItWasOpenedWith()
+        public async Task TabsDialog_CancelReturnsToTheTabsItWasOpenedWithAndTheirPlacements()
         {
             await _factory.CreateViewModel<TabConfigViewModel>(null).CancelViewModelAsync();
+            var plugin = _repos.AddViewPlugin();
             var loaded = _repos.Tabs.AddModel();
+            _repos.Associator.GetPluginTabModel(plugin, loaded).Row = 2;
 
             var viewModel = _factory.CreateViewModel<TabConfigViewModel>(null);
             viewModel.RemoveTabCommand.Execute();
             await viewModel.CancelViewModelAsync();
 
             Assert.Equal(new[] { loaded.Id }, _repos.Tabs.Models.Select(t => t.Id));
+            Assert.Equal(2, _repos.Associator.GetPluginTabModel(plugin, loaded).Row);
         }
 
         [Fact]
