@@ -814,7 +814,9 @@ namespace BraleLin.ViewModels
                 .Concat(Model.SpecBtnsRepo.SpecialButtons)
                 .Concat(actions);
 
-            _GPIEventManager.Initialize(alls);
+            string gpiError = _GPIEventManager.Initialize(alls);
+            if (gpiError != null)
+                _msgService.ShowAsync(string.Format(StringResources.Error_NoGPI, gpiError), Title, MessageButton.OK, MessageImage.Error);
         }
         void DeinitializeGPIEvents()
         {

@@ -18,6 +18,7 @@ namespace PlainTitlePlugins
         private const int s_bufferWaitTimeout = 100; // in ms
 
         private FifoPool _fifoPool;
+        private Fifo _fifo;
         private Thread _renderThread;
         private volatile bool _stopRequested;
         private volatile bool _abortRequested;
@@ -79,15 +80,17 @@ namespace PlainTitlePlugins
         {
             Abort();
             _fifoPool = null;
+            _fifo = null;
         }
 
         /// <summary>
-        /// Hands a FIFO to the player, then writes frames into it on a thread of its own.
+        /// Hands its FIFO, emptied, to the player, then writes frames into it on a thread of its own.
         /// </summary>
         public void Start(IFifoPlayer player)
         {
             Abort();
-            var fifo = _fifoPool.GetFifo(s_width, s_height);
+            var fifo = _fifo = _fifo ?? _fifoPool.GetFifo(s_width, s_height);
+            fifo.Reset();
             player.SetFifo(fifo);
             _stopRequested = false;
             _abortRequested = false;

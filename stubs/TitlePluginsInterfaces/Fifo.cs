@@ -13,6 +13,7 @@ namespace TitlePluginsInterfaces
         private readonly object _lock = new object();
         private readonly Queue<KeyValuePair<int, byte[]>> _ready = new Queue<KeyValuePair<int, byte[]>>();
         private readonly Stack<byte[]> _free = new Stack<byte[]>();
+        private readonly List<byte[]> _buffers = new List<byte[]>();
         private readonly int _readyToGoCount;
         private readonly ManualResetEvent _hasReadyEvent = new ManualResetEvent(false);
         private readonly ManualResetEvent _readyToGoEvent = new ManualResetEvent(false);
@@ -35,8 +36,9 @@ namespace TitlePluginsInterfaces
             _readyToGoCount = Math.Max(2, size / 2);
             for (int i = 0; i < size; i++)
             {
-                _free.Push(new byte[width * height * s_bytesPerPixel]);
+                _buffers.Add(new byte[width * height * s_bytesPerPixel]);
             }
+            Reset();
         }
 
         public int Size { get; }
@@ -45,6 +47,9 @@ namespace TitlePluginsInterfaces
 
         public uint Height { get; }
 
+        /// <summary>
+        /// Set while a pair of frames is ready, as players take frames in pairs.
+        /// </summary>
         public WaitHandle HasReadyEvent => _hasReadyEvent;
 
         public WaitHandle ReadyToGoEvent => _readyToGoEvent;
@@ -119,9 +124,26 @@ namespace TitlePluginsInterfaces
             }
         }
 
+        /// <summary>
+        /// Empties the FIFO for a new play, as a new one would be: every buffer free, the events cleared.
+        /// </summary>
+        public void Reset()
+        {
+            lock (_lock)
+            {
+                _ready.Clear();
+                _free.Clear();
+                _buffers.ForEach(_free.Push);
+                LastReadyTakenFrame = -1;
+                _readyToGoEvent.Reset();
+                UpdateEvents();
+                Monitor.PulseAll(_lock);
+            }
+        }
+
         private void UpdateEvents()
         {
-            SetState(_hasReadyEvent, _ready.Count > 0);
+            SetState(_hasReadyEvent, _ready.Count > 1);
             if (_ready.Count >= _readyToGoCount)
             {
                 _readyToGoEvent.Set();

@@ -12,18 +12,20 @@ namespace BraleLin.GPIEvents.Implementations
         private static readonly Guid s_gpiManagerClsid = new Guid("01C24032-4ABD-4750-9507-C248814E6759");
 
         /// <summary>
-        /// The GPI manager, or null where no GPI server is installed.
+        /// The GPI manager, or null, with the reason in error, where the GPI server can't be reached.
         /// </summary>
-        public static SLGPIMgr CreateGPIManager()
+        public static SLGPIMgr CreateGPIManager(out string error)
         {
+            error = null;
             try
             {
                 var gpiMgr = (SLGPIMgr)Activator.CreateInstance(Type.GetTypeFromCLSID(s_gpiManagerClsid));
                 gpiMgr.Rescan(1);
                 return gpiMgr;
             }
-            catch
+            catch (Exception e)
             {
+                error = e.Message;
                 return null;
             }
         }
@@ -34,7 +36,7 @@ namespace BraleLin.GPIEvents.Implementations
         public static List<string> GPIEventNames()
         {
             var names = new List<string>();
-            var gpiMgr = CreateGPIManager();
+            var gpiMgr = CreateGPIManager(out _);
             if (gpiMgr == null)
             {
                 return names;

@@ -26,20 +26,23 @@ namespace BraleLin.GPIEvents.Implementations
             _window = window ?? throw new ArgumentNullException(nameof(window));
         }
 
-        public void Initialize(IEnumerable<IGPIEventSource> sources)
+        /// <returns>Why the GPI server the sources need can't be reached, or null.</returns>
+        public string Initialize(IEnumerable<IGPIEventSource> sources)
         {
             Deinitialize();
             _sources = sources.Where(s => !string.IsNullOrEmpty(s.GPIEventName)).ToList();
-            var gpiMgr = _sources.Count > 0 ? GPIEventHandler.CreateGPIManager() : null;
+            string error = null;
+            var gpiMgr = _sources.Count > 0 ? GPIEventHandler.CreateGPIManager(out error) : null;
             if (gpiMgr == null)
             {
-                return;
+                return error;
             }
 
             var inputs = CreateInputs(gpiMgr, _sources.Select(s => s.GPIEventName).Distinct(StringComparer.OrdinalIgnoreCase));
             _stopEvent.Reset();
             _gpiThread = new Thread(() => Poll(inputs)) { Name = "GPIThread", IsBackground = true };
             _gpiThread.Start();
+            return null;
         }
 
         public void Deinitialize()
