@@ -163,6 +163,12 @@ namespace BraleLin.Models
 
         #region Public Methods
 
+        public OptionsModel()
+        {
+            // The registered default is one instance for all options objects; each gets its own.
+            BoardModel = new SLBoardModel();
+        }
+
         public void Save(XmlElement parentElement)
         {
             Argument.IsNotNull("parentElement", parentElement);
@@ -226,10 +232,16 @@ namespace BraleLin.Models
                 IsShowErrorWindow = tempBool;
 
                 int tempInt;
-                int.TryParse(optionsElement.GetAttribute(s_fifoSize), out tempInt);
+                if (!int.TryParse(optionsElement.GetAttribute(s_affinity), out tempInt))
+                    tempInt = s_affinityDefault;
+                Affinity = tempInt;
+
+                if (!int.TryParse(optionsElement.GetAttribute(s_fifoSize), out tempInt))
+                    tempInt = s_fifoSizeDefault;
                 FifoSize = tempInt;
 
-                int.TryParse(optionsElement.GetAttribute(s_abortFadeTimeout), out tempInt);
+                if (!int.TryParse(optionsElement.GetAttribute(s_abortFadeTimeout), out tempInt))
+                    tempInt = s_abortFadeTimeoutDefault;
                 AbortFadeTimeout = tempInt;
 
                 if (!bool.TryParse(optionsElement.GetAttribute(s_useGlobalShortcuts), out tempBool))
@@ -249,8 +261,9 @@ namespace BraleLin.Models
 
         public object Clone()
         {
-            return new Options
+            return new OptionsModel
             {
+                BoardModel = new SLBoardModel { BoardType = BoardModel.BoardType, TitleTargetName = BoardModel.TitleTargetName },
                 RunningStateColor = RunningStateColor,
                 RunningStateForeColor = RunningStateForeColor,
                 RunStateColor = RunStateColor,
@@ -260,6 +273,7 @@ namespace BraleLin.Models
                 IsRunOnLoad = IsRunOnLoad,
                 IsShowErrorWindow = IsShowErrorWindow,
                 Affinity = Affinity,
+                FifoSize = FifoSize,
                 AbortFadeTimeout = AbortFadeTimeout,
                 UseGlobalShortcuts = UseGlobalShortcuts
             };

@@ -87,9 +87,10 @@ namespace BraleLin.Models
         public enum enumAnimatorState
         {
             /// <summary>
-            /// Only the animator event handlers and ResetStates assign these. Stopping, Running,
-            /// Run and Error come from the matching TitleAnimation events, and Stopped is set only
-            /// by ResetStates, which runs from Abort.
+            /// Only the animator event handlers, ResetStates and a failing render thread assign
+            /// these. Stopping, Running, Run and Error come from the matching TitleAnimation events,
+            /// Error also from the render thread, and Stopped is set only by ResetStates, which runs
+            /// from Abort.
             /// </summary>
             Stopped = 0,
             Stopping = 1,
@@ -481,8 +482,9 @@ namespace BraleLin.Models
                 if (thisReference != null)
                 {
                     // All players start before the state becomes Play, and all are stopped once
-                    // RenderThread returns by any route. If it throws, the catch still stops them
-                    // and resets the state to Stop.
+                    // RenderThread returns by any route. If it throws, the catch clears the thread
+                    // reference so a later Start makes a new one, stops the players, reports the
+                    // error through the Error animator state and resets the state to Stop.
                     thisReference._players.ForEach(p => p.Start());
                     thisReference.PlaybackState = enumPlaybackState.Play;
                     thisReference.RenderThread();
@@ -493,9 +495,12 @@ namespace BraleLin.Models
                     thisReference.PlaybackState = enumPlaybackState.Stop;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                thisReference._regionRenderThread = null;
                 thisReference._players.ForEach(p => p.Stop());
+                thisReference.AnimatorErrorException = e;
+                thisReference.AnimatorState = enumAnimatorState.Error;
                 thisReference.PlaybackState = enumPlaybackState.Stop;
             }
         }

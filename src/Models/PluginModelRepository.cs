@@ -298,6 +298,10 @@ namespace BraleLin.Models
                     throw new ArgumentNullException("repo");
                 }
 
+                foreach (var m in repo._models)
+                {
+                    m.Dispose();
+                }
                 repo._models.Clear();
                 _models.ForEach((m) => { repo.AddModelInternal(m); });
             }

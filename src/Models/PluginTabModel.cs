@@ -112,11 +112,13 @@ namespace BraleLin.Models
             int val;
             int.TryParse(element.GetAttribute("Row"), out val);
             Row = val;
-            int.TryParse(element.GetAttribute("RowSpan"), out val);
+            if (!int.TryParse(element.GetAttribute("RowSpan"), out val))
+                val = s_rowSpanDefault;
             RowSpan = val;
             int.TryParse(element.GetAttribute("Column"), out val);
             Column = val;
-            int.TryParse(element.GetAttribute("ColumnSpan"), out val);
+            if (!int.TryParse(element.GetAttribute("ColumnSpan"), out val))
+                val = s_columnSpanDefault;
             ColumnSpan = val;
             bool bval;
             bool.TryParse(element.GetAttribute("Disabled"), out bval);

@@ -8,7 +8,7 @@ namespace BraleLin.Models
     internal class SLBoardsManager
     {
         public enum enumBoardType { None = 0, FDExt = 1, Videoprocessor = 2, DVM6 = 3 };
-        private static bool _bInitialized = false;
+        private bool _bInitialized = false;
       
         private SLTitleHelperLib.ISLTitleServerTargetMgrExt _fdExtTitleTargetMgr = null;
         private SLTitleHelperLib.ISLTitleServerTargetMgrExt _vpTitleTargetMgr = null;

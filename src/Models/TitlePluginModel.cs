@@ -66,7 +66,8 @@ namespace BraleLin.Models
         return;
 
       int val = 0;
-      int.TryParse(element.GetAttribute(nameof(ProcessorsUse)), out val);
+      if (!int.TryParse(element.GetAttribute(nameof(ProcessorsUse)), out val))
+        val = s_processorsUseDefault;
       ProcessorsUse = val;
 
       Name = element.GetAttribute(s_xmlFieldButtonName);
@@ -275,7 +276,7 @@ namespace BraleLin.Models
     /// Группа плагина.
     /// </summary>
     public static readonly PropertyData GroupProperty = RegisterProperty(
-      "GroupProperty", typeof(PluginGroup), PluginGroup.DefaultGroup);
+      nameof(Group), typeof(PluginGroup), PluginGroup.DefaultGroup);
     /// <summary>
     /// Группа плагина.
     /// </summary>

@@ -129,6 +129,10 @@ namespace BraleLin.Players
 					}
 					break;
 				}
+				if (tryCounter == s_regionCreationAttempt)
+				{
+					throw new InvalidOperationException("Unable to show title region");
+				}
 			}
 		}
 		// Закрывает регион

@@ -305,7 +305,11 @@ namespace BraleLin.ViewModels
             {
                 var result = await _msgService.ShowAsync("Do you want to save configuration?", Title, MessageButton.YesNoCancel, MessageImage.Question);
                 if (result == MessageResult.Yes)
+                {
                     OnSaveCommandExecute();
+                    if (Unsaved)
+                        return false;//not saved (failed or save-as cancelled): stay open
+                }
 
                 if (result != MessageResult.Cancel)
                 {

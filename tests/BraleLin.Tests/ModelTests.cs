@@ -118,6 +118,8 @@ namespace BraleLin.Tests
         public void PluginRepository_CancelEditBringsBackARemovedModel()
         {
             var repos = new Repositories();
+            repos.Plugins.BeginEdit();
+            repos.Plugins.CancelEdit();
             var model = repos.AddViewPlugin();
 
             repos.Plugins.BeginEdit();
