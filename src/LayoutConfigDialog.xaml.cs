@@ -255,7 +255,7 @@ namespace BraleLin
         {
             cmbProcessorNumber.Items.Clear();
 
-            int mask = Process.GetCurrentProcess().ProcessorAffinity.ToInt32();
+            long mask = Process.GetCurrentProcess().ProcessorAffinity.ToInt64();
             int processorsNum = 0;
             while (mask != 0)
             {
@@ -533,6 +533,7 @@ namespace BraleLin
                 else
                 {
                     canvasInfo.TitlePlugin = null;
+                    return true;
                 }
 
                 return false;
@@ -985,7 +986,12 @@ namespace BraleLin
             {
                 // Set button parameters & canvases parameters before plugin configuration, 
                 // because they may be used during plugin configuration.
-                Apply(null);
+                Apply(e);
+                if (e.Handled)
+                {
+                    // The validation of current button has failed, so do not configure the plugin.
+                    return;
+                }
 
                 ICollectionView view = CollectionViewSource.GetDefaultView(_buttonsColl);
                 if (view == null)
@@ -1015,7 +1021,12 @@ namespace BraleLin
             {
                 // Set button parameters & canvases parameters before plugin configuration, 
                 // because they may be used during plugin configuration.
-                Apply(null);
+                Apply(e);
+                if (e.Handled)
+                {
+                    // The validation of current button has failed, so do not configure the plugin.
+                    return;
+                }
 
                 ICollectionView view = CollectionViewSource.GetDefaultView(_buttonsColl);
                 if (view == null)

@@ -260,8 +260,9 @@ namespace BraleLin
 					window.GPIThread();
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				window.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(ex.Message, window.Title, MessageBoxButton.OK, MessageBoxImage.Error)));
 			}
 		}
 
@@ -348,6 +349,23 @@ namespace BraleLin
 							{
 								OnButtonClick(bI);
 								break;
+							}
+						}
+
+						// A special button's input runs its action on the main thread, as its shortcut does.
+						foreach (var spec in _specButtons)
+						{
+							if (string.Compare(spec.GPIButton, gpiDesc.GpiName, true) == 0)
+							{
+								Dispatcher.BeginInvoke(new Action(() =>
+								{
+									if (string.Compare(spec.Name, "Abort all", true) == 0)
+										AbortAll();
+									else if (string.Compare(spec.Name, "Stop all", true) == 0)
+										StopAll();
+									else if (string.Compare(spec.Name, "Take", true) == 0)
+										Take();
+								}));
 							}
 						}
 					}
@@ -566,7 +584,7 @@ namespace BraleLin
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void OnTitleAnimationError(object sender, TitleAnimationErrorEventArgs e)
+		internal void OnTitleAnimationError(object sender, TitleAnimationErrorEventArgs e)
 		{
 			ITitlePluginExt titlePlugin = sender as ITitlePluginExt;
 			Exception ex = e?.Tag as Exception;
@@ -1893,8 +1911,8 @@ namespace BraleLin
 						{
 							if (subKey != null)
 							{
-								subKey.SetValue("Width", Width);
-								subKey.SetValue("Height", Height);
+								subKey.SetValue("Width", (int)Width);
+								subKey.SetValue("Height", (int)Height);
 								subKey.SetValue("FileName", _configFileName);
 							}
 						}

@@ -142,6 +142,15 @@ namespace BraleLin
 				for(int i = 0; i < left; i++)
 				{
 					ptrTo [i] = (byte) ((s1 [i] + s2 [i] * 2 + s3 [i]  +  2) >> 2);
+
+					if((i & 3) == 3 && ptrTo [i] != 0)
+					{
+						int factor = ptrTo [i];
+						int div = ptrTo [i] / 2;
+						ptrTo [i - 3] = ByteOf((ptrTo [i - 3] * 255 + div) / factor);
+						ptrTo [i - 2] = ByteOf((ptrTo [i - 2] * 255 + div) / factor);
+						ptrTo [i - 1] = ByteOf((ptrTo [i - 1] * 255 + div) / factor);
+					}
 				}
 
 				ptrTo = ptrTo + left - cnt + strideTo * 2;

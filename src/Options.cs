@@ -346,9 +346,9 @@ namespace BraleLin
                     bool.TryParse(element.GetAttribute(s_xmlFieldIsShowErrorWindow), out parsedValueBool);
                     IsShowErrorWindow = parsedValueBool;
 
-                    // int.TryParse sets its out value to 0 on failure, so a missing BoardNum,
-                    // Affinity, FifoSize or AbortFadeTimeout loads as 0, not the field's initial
-                    // value of 1, 10 or 10.
+                    // int.TryParse sets its out value to 0 on failure, so a missing BoardNum loads
+                    // as 0, its default; a missing Affinity, FifoSize or AbortFadeTimeout loads as
+                    // the field's initial value of 1, 10 or 10.
                     int parsedValueInt = 0;
                     int.TryParse(element.GetAttribute(s_xmlFieldBoardNum), out parsedValueInt);
                     BoardNum = parsedValueInt;
@@ -356,7 +356,8 @@ namespace BraleLin
                     bool.TryParse(element.GetAttribute(s_xmlFieldIsNoBoard), out parsedValueBool);
                     IsNoBoard = parsedValueBool;
 
-                    int.TryParse(element.GetAttribute(s_xmlFieldAffinity), out parsedValueInt);
+                    if (!int.TryParse(element.GetAttribute(s_xmlFieldAffinity), out parsedValueInt))
+                        parsedValueInt = 1;
                     Affinity = parsedValueInt;
 
                     // An empty or missing BoardType is replaced by the metadata default, so
@@ -367,10 +368,12 @@ namespace BraleLin
                         BoardType = BoardTypeProperty.DefaultMetadata.DefaultValue.ToString();
                     }
 
-                    int.TryParse(element.GetAttribute(s_xmlFieldFifoSize), out parsedValueInt);
+                    if (!int.TryParse(element.GetAttribute(s_xmlFieldFifoSize), out parsedValueInt))
+                        parsedValueInt = 10;
                     FifoSize = parsedValueInt;
 
-                    int.TryParse(element.GetAttribute(s_xmlFieldAbortFadeTimeout), out parsedValueInt);
+                    if (!int.TryParse(element.GetAttribute(s_xmlFieldAbortFadeTimeout), out parsedValueInt))
+                        parsedValueInt = 10;
                     AbortFadeTimeout = parsedValueInt;
 
                     TitleTargetName = element.GetAttribute(s_xmlFieldTitleTargetName);

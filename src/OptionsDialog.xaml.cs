@@ -170,17 +170,20 @@ namespace BraleLin
         /// <summary>
         /// Writes the board type, FIFO size, timeout and target into the Options before the
         /// registration check, so they remain changed even if the check fails and the user then
-        /// cancels.
+        /// cancels. When no board type is listed, the previous BoardType is kept.
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
             if (e.Handled) return;
 
-            m_options.BoardType = cmbBoardType.SelectedItem.ToString();
+            if (cmbBoardType.SelectedItem != null)
+                m_options.BoardType = cmbBoardType.SelectedItem.ToString();
             int parsedValue;
             // Pressing Enter triggers this default button without the text box losing focus, so
-            // its text is parsed again here: non-numeric FIFO text becomes 15 and non-numeric
-            // timeout text becomes 0, with no range check at this point.
+            // the text boxes are checked here as on losing focus: text out of range reverts to the
+            // stored value before it is parsed again.
+            fifoSizeBox_LostFocus(sender, e);
+            fadeTimeoutBox_LostFocus(sender, e);
             if (!int.TryParse(fifoSizeBox.Text, out parsedValue))
             {
                 parsedValue = 15;

@@ -70,7 +70,7 @@ namespace BraleLin
                 return;
             }
 
-            if (_row > _rowCount)
+            if (_row >= _rowCount)
             {
                 MessageBox.Show(string.Format("Row value must to be less than {0}", _rowCount), Title, 
                     MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -94,7 +94,7 @@ namespace BraleLin
                 return;
             }
 
-            if (_column > _columnCount)
+            if (_column >= _columnCount)
             {
                 MessageBox.Show(string.Format("Column value must to be less than {0}", _columnCount), Title,
                     MessageBoxButton.OK, MessageBoxImage.Hand);

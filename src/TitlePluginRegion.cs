@@ -160,7 +160,9 @@ namespace BraleLin
         }
         /// <summary>
         /// Thread entry point. It starts every player, sets Play, runs the loop, and then stops
-        /// every player and sets Stop, whether the loop returns or throws.
+        /// every player and sets Stop, whether the loop returns or throws. When it throws, the
+        /// thread reference is cleared, so a later Start creates a new thread, and the main window
+        /// is told of the error.
         /// </summary>
         private static void RenderThreadStart(object obj)
         {
@@ -181,10 +183,12 @@ namespace BraleLin
                     _this.PlaybackState = enumPlaybackState.Stop;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _this._regionRenderThread = null;
                 _this._players.ForEach(p => p.Stop());
                 _this.PlaybackState = enumPlaybackState.Stop;
+                _this._mainWnnd?.OnTitleAnimationError(_this._titlePlugin, new TitleAnimationErrorEventArgs(e));
             }
         }
         private void RenderThread()
@@ -300,10 +304,11 @@ namespace BraleLin
 
                             if (action != null && action.ActionType == TitlePluginRegionAction.enumActionType.Pause)
                             {
-                                // A pause fires only when its frame is one of the two just played.
-                                // For example, with index 10, a pause at frame 10 or 11 fires
-                                // after frames 10 and 11 are played.
-                                if (index == action.Frame || (index + 1) == action.Frame)
+                                // A pause fires once the pair reaches its frame, like a stop. For
+                                // example, with index 10, a pause at frame 10 or 11 fires after
+                                // frames 10 and 11 are played, and one at frame 9, queued after that
+                                // frame was played, fires there too instead of blocking the queue.
+                                if ((index + 1) >= action.Frame)
                                 {
 
                                     _players.ForEach(p => p.Pause());
@@ -324,6 +329,8 @@ namespace BraleLin
                                 // frames 10 and 11.
                                 if ((index + 1) >= action.Frame)
                                 {
+                                    _regionFifo.AddFreeBuffer(pReadyBuffer2);
+                                    _regionFifo.AddFreeBuffer(pReadyBuffer1);
                                     _players.ForEach(p => p.Stop());
                                     AbortInternal();
                                     _actionMgr.RemoveAction(action);
@@ -344,14 +351,16 @@ namespace BraleLin
 
         /// <summary>
         /// The stop event is reset and a new token is created before the thread starts, because a
-        /// stop left signalled by the last Abort would end the worker at its first wait. A thread
-        /// is created only when none is recorded, so calling Start while running only starts the
-        /// animator again.
+        /// stop left signalled by the last Abort would end the worker at its first wait. The state
+        /// is Play at once, so the animator may queue pauses and stops before the worker runs. A
+        /// thread is created only when none is recorded, so calling Start while running only starts
+        /// the animator again.
         /// </summary>
         public void Start()
         {
             _cts = new CancellationTokenSource();
             _regionRenderThreadStopEvent.Reset();
+            PlaybackState = enumPlaybackState.Play;
 
             if (_animator != null)
             {
@@ -380,13 +389,15 @@ namespace BraleLin
             _cts?.Cancel();
 
             _regionRenderThreadStopEvent.Set();
-            if (_regionRenderThread != null)
+            // The worker clears the field itself when it stops on a frame or fails, so it is read once.
+            var regionRenderThread = _regionRenderThread;
+            if (regionRenderThread != null)
             {
-                if (!_regionRenderThread.Join(5000))
+                if (!regionRenderThread.Join(5000))
                 {
                     try
                     {
-                        _regionRenderThread.Abort();
+                        regionRenderThread.Abort();
                     }
                     catch
                     {

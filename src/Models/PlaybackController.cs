@@ -626,8 +626,10 @@ namespace BraleLin.Models
                                 {
                                     // A pair covers two frames, so either can match. For example,
                                     // with a pair of frames 10 and 11, a pause at 10 or at 11
-                                    // matches; a pause at 12 waits for the next pair.
-                                    if (nCurrentFrame == pendingAction.Frame || nCurrentFrame + 1 == pendingAction.Frame)
+                                    // matches; a pause at 12 waits for the next pair, and one at 9,
+                                    // queued after it was played, matches too instead of blocking
+                                    // the queue.
+                                    if (nCurrentFrame + 1 >= pendingAction.Frame)
                                     {
                                         _players.ForEach(p => p.Pause());
                                         OnPaused(pendingAction.Frame);
@@ -643,6 +645,8 @@ namespace BraleLin.Models
                                 // so the players stop and the action is removed.
                                 if (pendingAction.ActionType == TitlePluginRegionAction.enumActionType.Stop && nCurrentFrame + 1 >= pendingAction.Frame)
                                 {   
+                                    _regionFifo.AddFreeBuffer(pReadyBuffer2);
+                                    _regionFifo.AddFreeBuffer(pReadyBuffer1);
                                     _players.ForEach(p => p.Stop());
                                     AbortInternal();
                                     _actionMgr.RemoveAction(pendingAction);
