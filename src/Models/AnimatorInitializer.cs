@@ -25,7 +25,7 @@ namespace BraleLin.Models
 			}
 		}
 
-		public void DeinitializeAniamtor(IAnimator animator)
+		public void DeinitializeAnimator(IAnimator animator)
 		{
 			if (animator != null)
 			{

@@ -33,7 +33,7 @@ namespace BraleLin.Models
         /// <summary>
         /// Preview control reference
         /// </summary>
-        PreviewControl _previewContrl;
+        PreviewControl _previewControl;
         /// <summary>
         /// Region frames rendering thread
         /// </summary>
@@ -167,17 +167,17 @@ namespace BraleLin.Models
         /// <summary>
         /// Event fired on FIFO STOP event
         /// </summary>
-        public event EventHandler FFIFOStopChanged;
+        public event EventHandler FIFOStopChanged;
         /// <summary>
         /// FIFO Stop event notifier
         /// </summary>
         /// <param name="reset">true if FIFO needs to be reset during STOP</param>
         /// <param name="rest_frames">number of left frames</param>
-        protected void OnFFIFOStopChanged(bool reset, int rest_frames)
+        protected void OnFIFOStopChanged(bool reset, int rest_frames)
         {
             // Forwards the animator's FIFO stop notification unchanged, so subscribers get the
             // same reset flag and remaining frame count.
-            FFIFOStopChanged?.Invoke(this, new TitleAnimationFIFOStopEventArgs(reset, rest_frames));
+            FIFOStopChanged?.Invoke(this, new TitleAnimationFIFOStopEventArgs(reset, rest_frames));
         }
         #endregion
 
@@ -211,12 +211,12 @@ namespace BraleLin.Models
         {
             get
             {
-                return _previewContrl;
+                return _previewControl;
             }
 
             set
             {
-                _previewContrl = value;
+                _previewControl = value;
             }
         }
         /// <summary>
@@ -303,13 +303,13 @@ namespace BraleLin.Models
         /// </summary>
         private void CheckForPreviewSupport()
         {
-            var animsupp = Animator as TitlePluginsInterfaces.ITitlePluginWithPreview;
+            var animatorWithPreview = Animator as TitlePluginsInterfaces.ITitlePluginWithPreview;
             // Take is offered only when the animator implements ITitlePluginWithPreview, a preview
             // control is set, and the animator reports that preview is shown.
-            if (animsupp == null || PreviewControl == null)
+            if (animatorWithPreview == null || PreviewControl == null)
                 TakeState = enumTakeState.NotSupported;
             else
-                TakeState = animsupp.IsShowPreview() ? enumTakeState.Idle : enumTakeState.NotSupported;
+                TakeState = animatorWithPreview.IsShowPreview() ? enumTakeState.Idle : enumTakeState.NotSupported;
         }
         /// <summary>
         /// Performs "Take" operation on animator and signals waiting rendering thread
@@ -391,27 +391,27 @@ namespace BraleLin.Models
         }
         private void Animator_TitleAnimationFIFOStop(object sender, TitleAnimationFIFOStopEventArgs e)
         {
-            OnFFIFOStopChanged(e.Reset, e.RestFrames);
+            OnFIFOStopChanged(e.Reset, e.RestFrames);
         }
         private void StartPreview()
         {
-            var animsupp = _animator as TitlePluginsInterfaces.ITitlePluginWithPreview;
-            if (animsupp != null)
+            var animatorWithPreview = _animator as TitlePluginsInterfaces.ITitlePluginWithPreview;
+            if (animatorWithPreview != null)
             {
                 // The preview is shown only when the animator both supports preview and reports it
                 // should be visible.
-                if (animsupp.IsShowPreview())
-                    animsupp.ShowPreview(PreviewControl);
+                if (animatorWithPreview.IsShowPreview())
+                    animatorWithPreview.ShowPreview(PreviewControl);
             }
         }
         private void StopPreview()
         {
-            var animsupp = _animator as TitlePluginsInterfaces.ITitlePluginWithPreview;
+            var animatorWithPreview = _animator as TitlePluginsInterfaces.ITitlePluginWithPreview;
             // The preview is hidden only when a control was given, which matches the rule that
             // Take support needs a control.
-            if (animsupp != null && PreviewControl != null)
+            if (animatorWithPreview != null && PreviewControl != null)
             {
-                animsupp.HidePreview();                               
+                animatorWithPreview.HidePreview();                               
             }
         }
         void SubscribeToAnimatorEvents()
@@ -546,7 +546,7 @@ namespace BraleLin.Models
                 do
                 {
                     retVal = WaitHandle.WaitAny(waitTakeEventOrStopThread, 500);
-                } while (retVal == 258);/*258 is returned when timer is used - continue wait for Event*/
+                } while (retVal == WaitHandle.WaitTimeout);/*returned when the timer runs out - continue wait for Event*/
 
                 if (retVal == 0 /*_takeEvent*/)
                 {
@@ -565,7 +565,7 @@ namespace BraleLin.Models
                 // Playback starts once the FIFO reports it is ready to go or full, so the boards
                 // begin with a backlog of frames.
                 retVal = WaitHandle.WaitAny(waitReadyToGoFrames, 500);
-            } while (retVal == 258);/*258 is returned when timer is used - continue wait for Event*/
+            } while (retVal == WaitHandle.WaitTimeout);/*returned when the timer runs out - continue wait for Event*/
             if (retVal == 2 /*_regionRenderThreadStopEvent*/)
             {
                 return;

@@ -126,13 +126,13 @@ namespace BraleLin.Models
                 throw new ArgumentNullException("model");
             }
 
-            Type modelt = model.GetType();
+            Type modelType = model.GetType();
             int index = _models.IndexOf(model);
-            int newindex = FindPrevIndex(index, modelt);
+            int newIndex = FindPrevIndex(index, modelType);
 
-            if (newindex != -1)
+            if (newIndex != -1)
             {
-                _models.Move(index, newindex);
+                _models.Move(index, newIndex);
             }
         }
         private int FindPrevIndex(int index, Type modelType)
@@ -167,7 +167,7 @@ namespace BraleLin.Models
             return (FindPrevIndex(_models.IndexOf(model), model.GetType()) != -1);
         }
 
-        private static readonly string s_plugiModelRepository = "PluginModelRepository";
+        private static readonly string s_pluginModelRepository = "PluginModelRepository";
         private static readonly string s_titlePluginModel = "TitlePluginModel";
         private static readonly string s_viewPluginModel = "ViewPluginModel";
 
@@ -178,7 +178,7 @@ namespace BraleLin.Models
                 throw new ArgumentNullException("parentElement");
             }
 
-            XmlElement element = parentElement.OwnerDocument.CreateElement(s_plugiModelRepository);
+            XmlElement element = parentElement.OwnerDocument.CreateElement(s_pluginModelRepository);
 
             lock (_models)
             {
@@ -203,7 +203,7 @@ namespace BraleLin.Models
             lock (_models)
             {
                 Clear();
-                var element = parentElement.SelectSingleNode(s_plugiModelRepository) as XmlElement;
+                var element = parentElement.SelectSingleNode(s_pluginModelRepository) as XmlElement;
                 if (element == null)
                 {
                     return;
@@ -221,9 +221,9 @@ namespace BraleLin.Models
                 return;
             }
 
-            foreach (var tpmNode in modelsNodes)
+            foreach (var modelNode in modelsNodes)
             {
-                var element = tpmNode as XmlElement;
+                var element = modelNode as XmlElement;
                 var model = creationFunc();
                 model.Load(element);
                 AddModel(model);

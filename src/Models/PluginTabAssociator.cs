@@ -197,7 +197,7 @@ namespace BraleLin.Models
             {
                 foreach (var pair in Associations)
                 {
-                    var ptm = pair.Value?.FirstOrDefault(cb => cb.TabId == model.Id && !cb.Disabled);
+                    var ptm = pair.Value?.FirstOrDefault(t => t.TabId == model.Id && !t.Disabled);
                     if (ptm != null)
                     {
                         var pluginModel = _pluginModelRepo.Models
@@ -224,16 +224,16 @@ namespace BraleLin.Models
 
                 foreach (var pair in Associations)
                 {
-                    var pluginTabModel = pair.Value;
-                    if (pluginTabModel != null)
+                    var pluginTabModels = pair.Value;
+                    if (pluginTabModels != null)
                     {
                         var pluginElement = xmlDoc.CreateElement(s_plugin);
                         pluginElement.SetAttribute(s_id, pair.Key.ToString());
 
-                        foreach (var tabModel in pluginTabModel)
+                        foreach (var pluginTabModel in pluginTabModels)
                         {
                             var tabElement = xmlDoc.CreateElement(s_tab);
-                            tabModel.Save(tabElement);
+                            pluginTabModel.Save(tabElement);
                             pluginElement.AppendChild(tabElement);
                         }
 

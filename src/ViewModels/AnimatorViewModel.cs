@@ -60,7 +60,7 @@ namespace BraleLin.ViewModels
             _playbackController.AnimatorStateChanged -= _playbackController_AnimatorStateChanged;
             _playbackController.TakeStateChanged -= _playbackController_TakeStateChanged;
             _playbackController.PlaybackStateChanged -= _playbackController_PlaybackStateChanged;
-            _playbackController.FFIFOStopChanged -= _playbackController_FIFOStopChanged;
+            _playbackController.FIFOStopChanged -= _playbackController_FIFOStopChanged;
           }
           _playbackController = value;
           if (_playbackController != null)
@@ -68,7 +68,7 @@ namespace BraleLin.ViewModels
             _playbackController.AnimatorStateChanged += _playbackController_AnimatorStateChanged;
             _playbackController.TakeStateChanged += _playbackController_TakeStateChanged;
             _playbackController.PlaybackStateChanged += _playbackController_PlaybackStateChanged;
-            _playbackController.FFIFOStopChanged += _playbackController_FIFOStopChanged;
+            _playbackController.FIFOStopChanged += _playbackController_FIFOStopChanged;
           }
         }
       }
@@ -337,7 +337,7 @@ namespace BraleLin.ViewModels
         if (Animator != null)
         {
           PlaybackController.Deinitialize();
-          _animatorInitializer.DeinitializeAniamtor(Animator);
+          _animatorInitializer.DeinitializeAnimator(Animator);
         }
         (Animator as TitlePluginsInterfaces.Interfaces.ITimerUser)?.SetTimerObject(null);
       }
