@@ -406,20 +406,20 @@ namespace BraleLin.ViewModels
 
     private void _playbackController_TakeStateChanged(object sender, EventArgs e)
     {
-      var PlaybackController = sender as PlaybackController;
-      if (PlaybackController != null)
+      var playbackController = sender as PlaybackController;
+      if (playbackController != null)
       {
-        TakeAllowed = PlaybackController.TakeState == PlaybackController.enumTakeState.WaitForTake;
+        TakeAllowed = playbackController.TakeState == PlaybackController.enumTakeState.WaitForTake;
       }
     }
 
     private void _playbackController_PlaybackStateChanged(object sender, EventArgs e)
     {
-      var PlaybackController = sender as PlaybackController;
-      if (PlaybackController != null)
+      var playbackController = sender as PlaybackController;
+      if (playbackController != null)
       {
-        AbortAllowed = PlaybackController.PlaybackState != PlaybackController.enumPlaybackState.Stop;
-        if (PlaybackController.PlaybackState == PlaybackController.enumPlaybackState.Stop)
+        AbortAllowed = playbackController.PlaybackState != PlaybackController.enumPlaybackState.Stop;
+        if (playbackController.PlaybackState == PlaybackController.enumPlaybackState.Stop)
         {
           ButtonBackground = SystemColors.ControlBrush;
           ButtonForeground = SystemColors.ControlTextBrush;
@@ -431,8 +431,8 @@ namespace BraleLin.ViewModels
 
     private void _playbackController_FIFOStopChanged(object sender, EventArgs e)
     {
-      var PlaybackController = sender as PlaybackController;
-      if (PlaybackController != null)
+      var playbackController = sender as PlaybackController;
+      if (playbackController != null)
       {
         var args = e as TitlePluginsInterfaces.Events.TitleAnimationFIFOStopEventArgs;
 

@@ -496,8 +496,8 @@ namespace BraleLin.ViewModels
                 InitializeShortCuts();
                 InitializeGPIEvents();
 
-                _playersBuilder.Initialize(Model.OptionsModel.BoardModel.BoardType, Model.OptionsModel.BoardModel.TitleTargetName, Model.OptionsModel.AbortFadeTimeout, out var abortFadeTimeout);
-                _fifoPool.Initialize(Model.OptionsModel.FifoSize, abortFadeTimeout);
+                _playersBuilder.Initialize(Model.OptionsModel.BoardModel.BoardType, Model.OptionsModel.BoardModel.TitleTargetName, Model.OptionsModel.AbortFadeTimeout, out var frameRate);
+                _fifoPool.Initialize(Model.OptionsModel.FifoSize, frameRate);
 
                 try
                 {
@@ -752,7 +752,7 @@ namespace BraleLin.ViewModels
                     plugin.GetSupportedShortCuts(supportedShortCuts);
                     foreach (var supportedShortCut in supportedShortCuts)
                     {
-                        actions.Add(new ShortCurWrapper(supportedShortCut.Item1, supportedShortCut.Item2, plugin));
+                        actions.Add(new ShortCutWrapper(supportedShortCut.Item1, supportedShortCut.Item2, plugin));
                     }
                 }
             }
@@ -765,19 +765,19 @@ namespace BraleLin.ViewModels
                     plugin.GetSupportedShortCuts(supportedShortCuts);
                     foreach (var supportedShortCut in supportedShortCuts)
                     {
-                        actions.Add(new ShortCurWrapper(supportedShortCut.Item1, supportedShortCut.Item2, plugin));
+                        actions.Add(new ShortCutWrapper(supportedShortCut.Item1, supportedShortCut.Item2, plugin));
                     }
                 }
             }
 
-            var alls = _animators.OfType<IShortCutSource>()
+            var sources = _animators.OfType<IShortCutSource>()
                 .Concat(Model.SpecBtnsRepo.SpecialButtons)
                 .Concat(actions);
 
             if (!UseGlobalShortCuts)
-                _shortCutManager.InitializeLocal(alls);
+                _shortCutManager.InitializeLocal(sources);
             else
-                _shortCutManager.InitializeGlobal(alls);
+                _shortCutManager.InitializeGlobal(sources);
         }
 
         void DeinitializeShortCuts()
@@ -814,11 +814,11 @@ namespace BraleLin.ViewModels
                 }
             }
 
-            var alls = _animators.OfType<IGPIEventSource>()
+            var sources = _animators.OfType<IGPIEventSource>()
                 .Concat(Model.SpecBtnsRepo.SpecialButtons)
                 .Concat(actions);
 
-            string gpiError = _GPIEventManager.Initialize(alls);
+            string gpiError = _GPIEventManager.Initialize(sources);
             if (gpiError != null)
                 _msgService.ShowAsync(string.Format(StringResources.Error_NoGPI, gpiError), Title, MessageButton.OK, MessageImage.Error);
         }

@@ -6,7 +6,7 @@ namespace BraleLin.ViewModels
 {
     internal class TabElementTemplateSelector : DataTemplateSelector
     {
-        public DataTemplate AniamatorTemplate { get; set; }
+        public DataTemplate AnimatorTemplate { get; set; }
         public DataTemplate ViewPluginTemplate { get; set; }
         public DataTemplate PreviewTemplate { get; set; }
 
@@ -15,7 +15,7 @@ namespace BraleLin.ViewModels
             switch (item)
             {
                 case AnimatorTabDecoratorViewModel _:
-                    return AniamatorTemplate;
+                    return AnimatorTemplate;
                 case ViewPluginTabDecoratorViewModel _:
                     return ViewPluginTemplate;
                 case PreviewViewModel _:

@@ -6,11 +6,11 @@ namespace BraleLin.ShortCuts.Implementations
     /// <summary>
     /// One of a plug-in's own shortcut actions: the pressed shortcut is handed to the plug-in.
     /// </summary>
-    internal class ShortCurWrapper : IShortCutSource
+    internal class ShortCutWrapper : IShortCutSource
     {
         private readonly ITitlePluginWithShortCut _plugin;
 
-        public ShortCurWrapper(string name, ShortCutKey shortCut, ITitlePluginWithShortCut plugin)
+        public ShortCutWrapper(string name, ShortCutKey shortCut, ITitlePluginWithShortCut plugin)
         {
             Name = name;
             ShortCut = shortCut;
