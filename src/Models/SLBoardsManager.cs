@@ -160,20 +160,20 @@ namespace BraleLin.Models
             }
         }
 
-        public IEnumerable<enumBoardType> GetAvaliableBoardTypes()
+        public IEnumerable<enumBoardType> GetAvailableBoardTypes()
         {
             var res = new List<enumBoardType>();
-            if(GetAvaliableTitleTargetNames(enumBoardType.Videoprocessor).Count() > 0)
+            if(GetAvailableTitleTargetNames(enumBoardType.Videoprocessor).Count() > 0)
             {
                 res.Add(enumBoardType.Videoprocessor);
             }
 
-            if (GetAvaliableTitleTargetNames(enumBoardType.FDExt).Count() > 0)
+            if (GetAvailableTitleTargetNames(enumBoardType.FDExt).Count() > 0)
             {
                 res.Add(enumBoardType.FDExt);
             }
 
-            if (GetAvaliableTitleTargetNames(enumBoardType.DVM6).Count() > 0)
+            if (GetAvailableTitleTargetNames(enumBoardType.DVM6).Count() > 0)
             {
                 res.Add(enumBoardType.DVM6);
             }
@@ -181,7 +181,7 @@ namespace BraleLin.Models
             return res;
         }
 
-        public IEnumerable<string> GetAvaliableTitleTargetNames(enumBoardType boardType)
+        public IEnumerable<string> GetAvailableTitleTargetNames(enumBoardType boardType)
         {
             var res = new List<string>();
             InitializeTitleTargets();

@@ -61,7 +61,7 @@ namespace BraleLin.ViewModels
 
         private void FillBoardTypes()
         {
-            foreach (var b in _slBoardMgr.GetAvaliableBoardTypes())
+            foreach (var b in _slBoardMgr.GetAvailableBoardTypes())
             {
                 _slBoardTypes.Add(new SLBoardTypeViewModel(BoardModel, b, _slBoardMgr));
             }
@@ -140,7 +140,7 @@ namespace BraleLin.ViewModels
         private void FillTitleTargetNames()
         {
             _titleTargetNames.Clear();
-            foreach (var b in _slBoardsMgr.GetAvaliableTitleTargetNames(SLBoardType))
+            foreach (var b in _slBoardsMgr.GetAvailableTitleTargetNames(SLBoardType))
             {
                 _titleTargetNames.Add(b);
             }

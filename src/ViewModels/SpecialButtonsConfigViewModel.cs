@@ -56,9 +56,9 @@ namespace BraleLin.ViewModels
 
         private IViewModelFactory _vmFactory;
 
-        private readonly ObservableCollection<string> _avaliableGPIEvents;
+        private readonly ObservableCollection<string> _availableGPIEvents;
 
-        public IReadOnlyCollection<string> AvaliableGPIEvents => _avaliableGPIEvents;
+        public IReadOnlyCollection<string> AvailableGPIEvents => _availableGPIEvents;
 
         public string GPIEventName
         {
@@ -88,7 +88,7 @@ namespace BraleLin.ViewModels
 
             List<string> events = GPIEventHandler.GPIEventNames();
             events.Insert(0, "");
-            _avaliableGPIEvents = new ObservableCollection<string>(events);
+            _availableGPIEvents = new ObservableCollection<string>(events);
         }
 
     }

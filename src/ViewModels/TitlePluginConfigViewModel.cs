@@ -24,9 +24,9 @@ namespace BraleLin.ViewModels
         readonly ObservableCollection<PluginTabAssociationViewModel> _tabs = 
             new ObservableCollection<PluginTabAssociationViewModel>();
 
-        readonly ObservableCollection<int> _avaliableProcessors;
-        readonly ObservableCollection<PluginInfo> _avaliablePlugins;
-        readonly ObservableCollection<string> _avaliableGPIEvents;
+        readonly ObservableCollection<int> _availableProcessors;
+        readonly ObservableCollection<PluginInfo> _availablePlugins;
+        readonly ObservableCollection<string> _availableGPIEvents;
         IViewModelFactory _vmFactory;
         TabModelRepository _tabModelRepo;
         PluginGroupRepository _groupRepo;
@@ -59,14 +59,14 @@ namespace BraleLin.ViewModels
 
             FillPluginTabAssociationTabs();
 
-            _avaliableProcessors =
+            _availableProcessors =
                 new ObservableCollection<int>(Enumerable.Range(1, SystemHelper.GetProcessorsCount()));
 
-            _avaliablePlugins = new ObservableCollection<PluginInfo>(model.TitlePluginMgr.Plugins);
+            _availablePlugins = new ObservableCollection<PluginInfo>(model.TitlePluginMgr.Plugins);
 
-            List<string> avaliableGPIEvents = GPIEventHandler.GPIEventNames();
-            avaliableGPIEvents.Insert(0, "");
-            _avaliableGPIEvents = new ObservableCollection<string>(avaliableGPIEvents);
+            List<string> availableGPIEvents = GPIEventHandler.GPIEventNames();
+            availableGPIEvents.Insert(0, "");
+            _availableGPIEvents = new ObservableCollection<string>(availableGPIEvents);
 
             SetSelectedPluginNotCreateNewTitlePlugin();
 
@@ -217,22 +217,22 @@ namespace BraleLin.ViewModels
             get { return _tabs; }
         }
 
-        public IReadOnlyCollection<int> AvaliableProcessors
+        public IReadOnlyCollection<int> AvailableProcessors
         {
-            get { return _avaliableProcessors; }
+            get { return _availableProcessors; }
         }
 
-        public IReadOnlyCollection<PluginInfo> AvaliablePlugins
+        public IReadOnlyCollection<PluginInfo> AvailablePlugins
         {
-            get { return _avaliablePlugins; }
+            get { return _availablePlugins; }
         }
 
-        public IReadOnlyCollection<string> AvaliableGPIEvents
+        public IReadOnlyCollection<string> AvailableGPIEvents
         {
-            get { return _avaliableGPIEvents; }
+            get { return _availableGPIEvents; }
         }
 
-        public IReadOnlyCollection<PluginGroup> AvaliableGroups
+        public IReadOnlyCollection<PluginGroup> AvailableGroups
         {
             get { return _groupRepo.Groups; }
         }
@@ -304,7 +304,7 @@ namespace BraleLin.ViewModels
 
         void SetSelectedPluginNotCreateNewTitlePlugin()
         {
-            _selectedPlugin = _avaliablePlugins.FirstOrDefault(p => p.Name == Model.TitlePlugin?.Name);
+            _selectedPlugin = _availablePlugins.FirstOrDefault(p => p.Name == Model.TitlePlugin?.Name);
 
             RaisePropertyChanged(() => SelectedPlugin);
         }

@@ -24,7 +24,7 @@ namespace BraleLin.ViewModels
             Argument.IsNotNull(nameof(tabModelRepo), tabModelRepo);
 
             Model = model;
-            AvaliablePlugins = model.TitlePluginMgr.ViewPlugins;
+            AvailablePlugins = model.TitlePluginMgr.ViewPlugins;
             Tabs = tabModelRepo.Models
                 .Select(t => vmFactory.CreateViewModel<PluginTabAssociationViewModel>(Tuple.Create((PluginModelBase)model, t)))
                 .ToList();
@@ -49,14 +49,14 @@ namespace BraleLin.ViewModels
             set { SetValue(ViewPluginProperty, value); }
         }
 
-        public IReadOnlyList<PluginInfo> AvaliablePlugins { get; }
+        public IReadOnlyList<PluginInfo> AvailablePlugins { get; }
 
         /// <summary>
         /// Choosing another plug-in creates a new instance of it.
         /// </summary>
         public PluginInfo SelectedPlugin
         {
-            get { return AvaliablePlugins.FirstOrDefault(p => p.Name == ViewPlugin?.Name); }
+            get { return AvailablePlugins.FirstOrDefault(p => p.Name == ViewPlugin?.Name); }
             set
             {
                 if (value != null && value.Name != ViewPlugin?.Name)
