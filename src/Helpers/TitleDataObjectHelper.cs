@@ -7,7 +7,7 @@ namespace BraleLin.Helpers
     internal static class TitleDataObjectHelper
     {
         /// <summary>
-        /// Links the plug-ins shown on a tab as the earlier MainWindow links its buttons and
+        /// Links the plug-ins shown on a tab as MainWindow links its buttons and
         /// canvases: old links are cleared, then title plug-ins that use a data object get the view
         /// plug-ins that are one, and plug-ins that use general data objects get the others.
         /// </summary>

@@ -25,7 +25,7 @@ namespace BraleLin.Log
         }
 
         /// <summary>
-        /// Writes any Windows with a new line the given string.
+        /// Writes the given string with a new line.
         /// </summary>
         /// <param name="message">The given string to write.</param>
         public override void WriteLine(string message)

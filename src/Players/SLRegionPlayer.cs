@@ -13,7 +13,7 @@ namespace BraleLin.Players
 		private static readonly int s_regionCreationAttempt = 10;
 		private static readonly int s_regionAlpha = 255;
 		private static readonly uint s_titleRegionFifoFramesCount = 5;
-		private static readonly uint _bytesPerPixel = 4;    // pixel = 32bpp = 4 bytes
+		private static readonly uint s_bytesPerPixel = 4;    // pixel = 32bpp = 4 bytes
 
 
 		private readonly SLTOOLKITLib.SLResourceHolder _resourceHolder =
@@ -64,7 +64,7 @@ namespace BraleLin.Players
 			}
 			int regionTotalBufSize = _targetParams.m_DX * _targetParams.m_DY * 
                                      (int)s_titleRegionFifoFramesCount * 
-                                     (int)_bytesPerPixel;
+                                     (int)s_bytesPerPixel;
 			_titleRegion = (_titleTarget as ISLTitleSurface)?
                 .CreateTitleRectRegion(_resourceHolder, 
                                        regionTotalBufSize, 
@@ -76,7 +76,6 @@ namespace BraleLin.Players
 		}
 		private void DeinitializeRegion()
 		{
-			_titleRegion = null;
 			_titleRegion = null;
 		}
 		private void RememberBasePoint()
@@ -185,7 +184,7 @@ namespace BraleLin.Players
 		{
 			uint uiBuffSize;
 			uint uiRegionTotalBufSize =
-				(uint)(_targetParams.m_DX * _targetParams.m_DY) * _bytesPerPixel;
+				(uint)(_targetParams.m_DX * _targetParams.m_DY) * s_bytesPerPixel;
 			IntPtr regionBuffPtr = IntPtr.Zero;
 			do
 			{
@@ -213,11 +212,11 @@ namespace BraleLin.Players
 			fixed (byte* readyBuffer = pReadyBuffer)
 			{
 				uint uiDestinationDelta =
-					(uint)_targetParams.m_DX * _bytesPerPixel;
+					(uint)_targetParams.m_DX * s_bytesPerPixel;
 				uint uiSourceDelta = width * bpp;
 				int iLineBytes =
 					((long)width < _targetParams.m_DX ? (int)width : _targetParams.m_DX) *
-					(int)_bytesPerPixel;
+					(int)s_bytesPerPixel;
 				uint uiLineCount =
 					(uint)((long)height < _targetParams.m_DY
 						   ? (int)height
@@ -254,7 +253,7 @@ namespace BraleLin.Players
 		{
 			uint uiBuffSize;
 			uint uiRegionTotalBufSize =
-				(uint)(_targetParams.m_DX * _targetParams.m_DY) * _bytesPerPixel;
+				(uint)(_targetParams.m_DX * _targetParams.m_DY) * s_bytesPerPixel;
 			IntPtr regionBuffPtr = IntPtr.Zero;
 			do
 			{
@@ -282,11 +281,11 @@ namespace BraleLin.Players
 			fixed (byte* readyBufferUp = pReadyBufferUp, readyBufferDown = pReadyBufferDown)
 			{
 				uint uiDestinationDelta =
-					(uint)_targetParams.m_DX * _bytesPerPixel;
+					(uint)_targetParams.m_DX * s_bytesPerPixel;
 				uint uiSourceDelta = width * bpp;
 				int iLineBytes =
 					((long)width < _targetParams.m_DX ? (int)width : _targetParams.m_DX) *
-					(int)_bytesPerPixel;
+					(int)s_bytesPerPixel;
 				uint uiLineCount =
 					(uint)((long)height < _targetParams.m_DY
 						   ? (int)height

@@ -5,7 +5,7 @@ using SLGPISERVERDLib;
 namespace BraleLin.GPIEvents.Implementations
 {
     /// <summary>
-    /// Reaches the GPI server device, as the earlier MainWindow does.
+    /// Reaches the GPI server device, as MainWindow does.
     /// </summary>
     internal static class GPIEventHandler
     {
