@@ -91,7 +91,7 @@ namespace BraleLin.Models
             OnCleared();
         }
  
-        public void MoveUp(PluginModelBase model)
+        public void MoveDown(PluginModelBase model)
         {
             if (model == null)
             {
@@ -119,7 +119,7 @@ namespace BraleLin.Models
             return -1;
         }
 
-        public void MoveDown(PluginModelBase model)
+        public void MoveUp(PluginModelBase model)
         {
             if (model == null)
             {
@@ -147,7 +147,7 @@ namespace BraleLin.Models
             return -1;
         }
 
-        public bool CanMoveUp(PluginModelBase model)
+        public bool CanMoveDown(PluginModelBase model)
         {
             if (model == null)
             {
@@ -157,7 +157,7 @@ namespace BraleLin.Models
             return (FindNextIndex(_models.IndexOf(model), model.GetType()) != -1);
         }
 
-        public bool CanMoveDown(PluginModelBase model)
+        public bool CanMoveUp(PluginModelBase model)
         {
             if (model == null)
             {

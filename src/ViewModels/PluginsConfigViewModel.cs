@@ -178,7 +178,7 @@ namespace BraleLin.ViewModels
         /// <returns><c>true</c> if the command can be executed; otherwise <c>false</c></returns>
         bool OnMoveUpCanExecute()
         {
-            return SelectedModel != null && ModelRepo.CanMoveDown(SelectedModel);
+            return SelectedModel != null && ModelRepo.CanMoveUp(SelectedModel);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace BraleLin.ViewModels
         {
             if (SelectedModel != null)
             {
-                ModelRepo.MoveDown(SelectedModel);
+                ModelRepo.MoveUp(SelectedModel);
 
                 ViewModelCommandManager.InvalidateCommands();
             }
@@ -202,7 +202,7 @@ namespace BraleLin.ViewModels
         /// <returns><c>true</c> if the command can be executed; otherwise <c>false</c></returns>
         bool OnMoveDownCanExecute()
         {
-            return SelectedModel != null && ModelRepo.CanMoveUp(SelectedModel);
+            return SelectedModel != null && ModelRepo.CanMoveDown(SelectedModel);
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace BraleLin.ViewModels
         {
             if (SelectedModel != null)
             {
-                ModelRepo.MoveUp(SelectedModel);
+                ModelRepo.MoveDown(SelectedModel);
 
                 ViewModelCommandManager.InvalidateCommands();
             }
