@@ -28,7 +28,7 @@ namespace BraleLin
 
         public List<CanvasInfo> Canvases { get; set; }
 
-        public void RegisteyHotKeys()
+        public void RegisterHotKeys()
         {
             var pluginShortCuts = new List<Tuple<string, ShortCutKey>>();
             foreach (var plugin in ButtonsDict.Keys.Select(b => (object)b.TitlePlugin)

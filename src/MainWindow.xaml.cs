@@ -102,13 +102,13 @@ namespace BraleLin
 		#region DependencyPropertys
 
 		/// <summary>
-		/// Depep dependency property indicating whether the program  is is rendering or not
+		/// Dependency property indicating whether the program is rendering or not
 		/// </summary>
 		public static readonly DependencyProperty IsRunProperty =
 			DependencyProperty.Register("IsRun", typeof(Boolean), typeof(MainWindow), new PropertyMetadata(false));
 
 		/// <summary>
-		/// Depep dependency property indicating whether the project is saved or not
+		/// Dependency property indicating whether the project is saved or not
 		/// </summary>
 		public static readonly DependencyProperty IsUnsaveProperty =
 			DependencyProperty.Register("IsUnsave", typeof(Boolean), typeof(MainWindow), new PropertyMetadata(false));
@@ -152,14 +152,14 @@ namespace BraleLin
 		}
 
 		/// <summary>
-		/// Depep dependency property indicating whether it is necessary to use shortcuts while the app is rendering 
+		/// Dependency property indicating whether it is necessary to use shortcuts while the app is rendering 
 		/// </summary>
 		public static readonly DependencyProperty UseShortCutsInRunTimeProperty =
 			DependencyProperty.Register("UseShortCutsInRunTime", typeof(Boolean), typeof(MainWindow), 
 				new PropertyMetadata(false, OnUseShortCutsInRunTimeChanged));
 
 		/// <summary>
-		/// is shortcuts have to be woroking when program is rendering
+		/// is shortcuts have to be working when program is rendering
 		/// </summary>
 		public bool UseShortCutsInRunTime
 		{
@@ -532,11 +532,11 @@ namespace BraleLin
 		}
 
 		/// <summary>
-		/// On title animation stoped - thread safe
+		/// On title animation stopped - thread safe
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		public void OnTitleAnimationStopeed(object sender, EventArgs e)
+		public void OnTitleAnimationStopped(object sender, EventArgs e)
 		{
 			ITitlePluginExt titlePlugin = sender as ITitlePluginExt;
 			if (titlePlugin != null)
@@ -545,21 +545,21 @@ namespace BraleLin
 				{
 					Dispatcher.BeginInvoke(new Action(() =>
 					{
-						OnTitleAnimationStopeedLocal(titlePlugin);
+						OnTitleAnimationStoppedLocal(titlePlugin);
 					}));
 				}
 				else
 				{
-					OnTitleAnimationStopeedLocal(titlePlugin);
+					OnTitleAnimationStoppedLocal(titlePlugin);
 				}
 			}
 		}
 
 		/// <summary>
-		/// On title animation stoped - thread unsafe
+		/// On title animation stopped - thread unsafe
 		/// </summary>
 		/// <param name="titlePlugin"></param>
-		private void OnTitleAnimationStopeedLocal(ITitlePluginExt titlePlugin)
+		private void OnTitleAnimationStoppedLocal(ITitlePluginExt titlePlugin)
 		{
 			foreach (KeyValuePair<ButtonInfo, TitlePluginRegion> kvp in _buttons)
 			{
@@ -786,18 +786,18 @@ namespace BraleLin
 						{
 							_btnPrevForeBrush = bI.Button.Foreground;
 						}
-						TitlePluginRegion trC = kvp.Value;
-						if (trC != null && kvp.Key.TitlePlugin != null)
+						TitlePluginRegion region = kvp.Value;
+						if (region != null && kvp.Key.TitlePlugin != null)
 						{
-							trC.AddPlayer(_playersFactory.CreateSLRegionPlayer());
-							trC.SetAnimator(kvp.Key.TitlePlugin as IAnimator);
+							region.AddPlayer(_playersFactory.CreateSLRegionPlayer());
+							region.SetAnimator(kvp.Key.TitlePlugin as IAnimator);
 							(kvp.Key.TitlePlugin as IAnimator)?.Initialize(kvp.Key.ProcessorsUse, _options.FifoSize, _fifoPool);
-							trC.Initialize(kvp.Key.TitlePlugin, kvp.Key.ProcessorsUse, _getVhlInfo, _options.FifoSize, this, _fifoPool);
-							trC.Animator.TitleAnimationRun += OnTitleAnimationRun;
-							trC.Animator.TitleAnimationRunning += OnTitleAnimationRunning;
-							trC.Animator.TitleAnimationStopping += OnTitleAnimationStopping;
-							trC.Animator.TitleAnimationStopped += OnTitleAnimationStopeed;
-							trC.Animator.TitleAnimationError += OnTitleAnimationError;
+							region.Initialize(kvp.Key.TitlePlugin, kvp.Key.ProcessorsUse, _getVhlInfo, _options.FifoSize, this, _fifoPool);
+							region.Animator.TitleAnimationRun += OnTitleAnimationRun;
+							region.Animator.TitleAnimationRunning += OnTitleAnimationRunning;
+							region.Animator.TitleAnimationStopping += OnTitleAnimationStopping;
+							region.Animator.TitleAnimationStopped += OnTitleAnimationStopped;
+							region.Animator.TitleAnimationError += OnTitleAnimationError;
 						}
 					}
 				}
@@ -836,7 +836,7 @@ namespace BraleLin
 								region.Animator.TitleAnimationRun -= OnTitleAnimationRun;
 								region.Animator.TitleAnimationRunning -= OnTitleAnimationRunning;
 								region.Animator.TitleAnimationStopping -= OnTitleAnimationStopping;
-								region.Animator.TitleAnimationStopped -= OnTitleAnimationStopeed;
+								region.Animator.TitleAnimationStopped -= OnTitleAnimationStopped;
 								region.Animator.TitleAnimationError -= OnTitleAnimationError;
 							}
 							region.Deinitialize();
@@ -867,7 +867,7 @@ namespace BraleLin
 		{
 			if (_options.UseGlobalShortcuts == true)
 			{
-				_keyboardHandler.RegisteyHotKeys();
+				_keyboardHandler.RegisterHotKeys();
 			}
 			else
 			{
@@ -1377,39 +1377,38 @@ namespace BraleLin
 
 								}
 
-								var tp = buttonInfo.TitlePlugin;
+								var titlePlugin = buttonInfo.TitlePlugin;
 								bool res = true;
-								if (tp != null)
+								if (titlePlugin != null)
 								{
-									bool show = true;
-									IXamlChecker xamlChecker = tp as IXamlChecker;
+									IXamlChecker xamlChecker = titlePlugin as IXamlChecker;
 									if (xamlChecker != null)
 									{
 										var elementsDesc = new List<AbsentElementDesc>();
 										PluginState enabled = default(PluginState);
 										xamlChecker.CheckXAML(elementsDesc, ref enabled);
 										string xamlFName;
-										tp.GetXamlFile(out xamlFName);
-										var absettElementsLst = new List<AbsentElementDesc>();
+										titlePlugin.GetXamlFile(out xamlFName);
+										var absentElementsLst = new List<AbsentElementDesc>();
 										foreach (var elem in elementsDesc)
 										{
 											if (!elem.Present)
 											{
-												absettElementsLst.Add(elem);
+												absentElementsLst.Add(elem);
 											}
 										}
 										absentElementCtrl.FileName = xamlFName;
-										absentElementCtrl.Elements = absettElementsLst;
+										absentElementCtrl.Elements = absentElementsLst;
 										if (enabled == PluginState.Hidden) // do not paint a final button and return;
 										{
 											return;
 										}
 									}
-									tp.ShowRunTimeConfigDialog(this, true, out res);
+									titlePlugin.ShowRunTimeConfigDialog(this, true, out res);
 								}
 								if (res)
 								{
-									var preview = tp as ITitlePluginWithPreview;
+									var preview = titlePlugin as ITitlePluginWithPreview;
 									if (_bShowPreview && preview != null && preview.IsShowPreview())
 									{
 										_previewCtrl.ShowPreview(preview);
@@ -1434,7 +1433,7 @@ namespace BraleLin
 			}
 			catch (Exception ex)
 			{
-				OnTitleAnimationStopeedLocal(region.TitlePlugin);
+				OnTitleAnimationStoppedLocal(region.TitlePlugin);
 				MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
@@ -1554,7 +1553,7 @@ namespace BraleLin
 			}
 			catch (Exception ex)
 			{
-				OnTitleAnimationStopeedLocal(_lastPreviewTitleRegion.TitlePlugin);
+				OnTitleAnimationStoppedLocal(_lastPreviewTitleRegion.TitlePlugin);
 				MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
@@ -1809,15 +1808,15 @@ namespace BraleLin
 				{
 					try
 					{
-						using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
+						using (RegistryKey hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
 						{
-							if (hklm != null)
+							if (hkcu != null)
 							{
-								using (RegistryKey subk = hklm.OpenSubKey(Properties.Resources.Path_Reg_ApplSettings))
+								using (RegistryKey subKey = hkcu.OpenSubKey(Properties.Resources.Path_Reg_ApplSettings))
 								{
-									if (subk != null)
+									if (subKey != null)
 									{
-										SetConfigFileName(subk.GetValue("FileName", string.Empty).ToString());
+										SetConfigFileName(subKey.GetValue("FileName", string.Empty).ToString());
 									}
 								}
 							}
@@ -1836,19 +1835,19 @@ namespace BraleLin
 					{
 						if (key != null)
 						{
-							using (RegistryKey s = key.OpenSubKey(Properties.Resources.Path_Reg_ApplSettings))
+							using (RegistryKey subKey = key.OpenSubKey(Properties.Resources.Path_Reg_ApplSettings))
 							{
-								if (s != null)
+								if (subKey != null)
 								{
 									int width = 0;
-									if (int.TryParse(s.GetValue("Width", "300").ToString(), out width) == false)
+									if (int.TryParse(subKey.GetValue("Width", "300").ToString(), out width) == false)
 									{
 										width = 300;
 									}
 									Width = width;
 
 									int height = 0;
-									if (int.TryParse(s.GetValue("Height", "300").ToString(), out height) == false)
+									if (int.TryParse(subKey.GetValue("Height", "300").ToString(), out height) == false)
 									{
 										height = 300;
 									}

@@ -39,7 +39,7 @@ namespace BraleLin
         /// the first one.
         /// </summary>
         private readonly TitlePluginRegionActionManager _actionMgr = new TitlePluginRegionActionManager();
-        private MainWindow _mainWnnd;
+        private MainWindow _mainWnd;
         private Fifo _regionFifo;
         /// <summary>
         /// A new source is created on each Start and cancelled by Abort; its token goes with every
@@ -114,7 +114,7 @@ namespace BraleLin
         public void Initialize(ITitlePluginExt plugin, int processorCount, object timerObject, int fifoSize, MainWindow wnd, FifoPool fifoPool)
         {
             CheckConfigurationOperationAllowance();
-            _mainWnnd = wnd;
+            _mainWnd = wnd;
             _titlePlugin = plugin;
         }
         /// <summary>
@@ -156,7 +156,7 @@ namespace BraleLin
             }
             _regionRenderThread = null;
             PlaybackState = enumPlaybackState.Stop;
-            _mainWnnd?.OnTitleAnimationStopeed(_animator, EventArgs.Empty);
+            _mainWnd?.OnTitleAnimationStopped(_animator, EventArgs.Empty);
         }
         /// <summary>
         /// Thread entry point. It starts every player, sets Play, runs the loop, and then stops
@@ -188,7 +188,7 @@ namespace BraleLin
                 _this._regionRenderThread = null;
                 _this._players.ForEach(p => p.Stop());
                 _this.PlaybackState = enumPlaybackState.Stop;
-                _this._mainWnnd?.OnTitleAnimationError(_this._titlePlugin, new TitleAnimationErrorEventArgs(e));
+                _this._mainWnd?.OnTitleAnimationError(_this._titlePlugin, new TitleAnimationErrorEventArgs(e));
             }
         }
         private void RenderThread()
@@ -202,7 +202,7 @@ namespace BraleLin
                                                             _regionRenderThreadStopEvent
                                                          };
 
-            WaitHandle[] eventsReadyCountMore1 = new WaitHandle[]{
+            WaitHandle[] eventsReadyToGo = new WaitHandle[]{
                                                                             _regionFifo.ReadyToGoEvent,
                                                                             _regionFifo.FullEvent,
                                                                             _regionRenderThreadStopEvent
@@ -234,14 +234,14 @@ namespace BraleLin
             // a backlog. Index 2 means stop.
             do
             {
-                nRet = WaitHandle.WaitAny(eventsReadyCountMore1, 500);
+                nRet = WaitHandle.WaitAny(eventsReadyToGo, 500);
             } while (nRet == WaitHandle.WaitTimeout);
 
             if (nRet == 2) //stop event
             {
                 return;
             }
-            bool hasReadyEvent = false;
+            bool stopEventSignaled = false;
             TitlePluginRegionAction action = null;
 
             while (true)
@@ -254,13 +254,13 @@ namespace BraleLin
                 if (_regionFifo.ReadyBufferCount <= 1)
                 {
                     nRet = WaitHandle.WaitAny(eventsHasReady, 500);
-                    if (nRet == 1 && hasReadyEvent)
+                    if (nRet == 1 && stopEventSignaled)
                     {
                         return; //stop event
                     }
                     else if (nRet == 1)
                     {
-                        hasReadyEvent = true;
+                        stopEventSignaled = true;
                     }
                 }
 
