@@ -86,7 +86,7 @@ namespace BraleLin
                 RegistrationType.Singleton);
             serviceLocator.RegisterType(typeof (PluginGroupRepository),
                 (x) => {
-                    return new PluginGroupRepository(3);
+                    return new PluginGroupRepository(PluginGroupRepository.DefaultGroupCount);
                 },
                 null,
                 RegistrationType.Singleton);

@@ -88,21 +88,21 @@ namespace BraleLin
             if (buttonInfoElement == null || titlePluginManager == null)
                 return;
 
-            int row = 0;
-            if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldRow), out row))
-                row = 0;
-            Grid.SetRow(m_canvas, row);
-            if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldColumn), out row))
-                row = 0;
-            Grid.SetColumn(m_canvas, row);
-            if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldColumnSpan), out row))
-                row = 1;
-            Grid.SetColumnSpan(m_canvas, row);
+            int value = 0;
+            if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldRow), out value))
+                value = 0;
+            Grid.SetRow(m_canvas, value);
+            if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldColumn), out value))
+                value = 0;
+            Grid.SetColumn(m_canvas, value);
+            if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldColumnSpan), out value))
+                value = 1;
+            Grid.SetColumnSpan(m_canvas, value);
             try
             {
-                if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldRowSpan), out row))
-                    row = 1;
-                Grid.SetRowSpan(m_canvas, row);
+                if (!Int32.TryParse(buttonInfoElement.GetAttribute(s_xmlFieldRowSpan), out value))
+                    value = 1;
+                Grid.SetRowSpan(m_canvas, value);
             }
             catch
             {

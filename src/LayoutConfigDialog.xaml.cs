@@ -1237,7 +1237,7 @@ namespace BraleLin
         }
 
         /// <summary>Handles the Click event of the view plugin config button.</summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btnConfigViewPlugin_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1401,7 +1401,7 @@ namespace BraleLin
         }
 
         /// <summary>Handles the LostFocus event of the view position text boxes.</summary>
-        private void columnTxtBox_LostFocus(object sender, RoutedEventArgs e)
+        private void txtBoxViewColumn_LostFocus(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -26,7 +26,6 @@ namespace BraleLin
 				s1 = ptrFrom;
 				s2 = ptrFrom;
 				s3 = ptrFrom + strideFrom;
-				ptrTo = ptrTo;
 			}
 			else
 			{

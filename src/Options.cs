@@ -197,13 +197,13 @@ namespace BraleLin
             set { SetValue(IsShowErrorWindowProperty, value); }
         }
 
-        public static readonly DependencyProperty BoardNumPropery = DependencyProperty.Register("BoardNum", typeof(int), typeof(Options),
+        public static readonly DependencyProperty BoardNumProperty = DependencyProperty.Register("BoardNum", typeof(int), typeof(Options),
          new PropertyMetadata(0));
 
         public int BoardNum
         {
-            get { return (int)GetValue(BoardNumPropery); }
-            set { SetValue(BoardNumPropery, value); }
+            get { return (int)GetValue(BoardNumProperty); }
+            set { SetValue(BoardNumProperty, value); }
         }
 
         public static readonly DependencyProperty IsNoBoardProperty = DependencyProperty.Register("IsNoBoard", typeof(bool), typeof(Options),

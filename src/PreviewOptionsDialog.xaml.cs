@@ -110,7 +110,7 @@ namespace BraleLin
                 return;
             }
 
-            _bShowPreview = chckBoxUsePreview.IsChecked == true ? true : false;
+            _bShowPreview = chckBoxUsePreview.IsChecked == true;
 
             DialogResult = true;
         }
