@@ -39,10 +39,10 @@ namespace BraleLin
             CanvasWithID ret = new CanvasWithID();
             
             // Copy Grid Settings
-            SetColumn(ret, BraleLin.CanvasWithID.GetColumn(this));
-            SetColumnSpan(ret, BraleLin.CanvasWithID.GetColumnSpan(this));
-            SetRow(ret, BraleLin.CanvasWithID.GetRow(this));
-            SetRowSpan(ret, BraleLin.CanvasWithID.GetRowSpan(this));
+            SetColumn(ret, GetColumn(this));
+            SetColumnSpan(ret, GetColumnSpan(this));
+            SetRow(ret, GetRow(this));
+            SetRowSpan(ret, GetRowSpan(this));
 
             ret._id = ID;
 

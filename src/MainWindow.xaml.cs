@@ -975,17 +975,17 @@ namespace BraleLin
 				docRoot.SetAttribute(s_xmlFieldShowPreview, _bShowPreview.ToString());
 
 				doc.AppendChild(docRoot);
-				foreach (var kvp in _specButtons)
+				foreach (var specBtn in _specButtons)
 				{
-					XmlElement specElem = doc.CreateElement(kvp.XmlFieldName);
-					if (kvp.ShortCut != null)
+					XmlElement specElem = doc.CreateElement(specBtn.XmlFieldName);
+					if (specBtn.ShortCut != null)
 					{
-						int key = (int)kvp.ShortCut.Key;
-						int mod = (int)kvp.ShortCut.Modifier;
+						int key = (int)specBtn.ShortCut.Key;
+						int mod = (int)specBtn.ShortCut.Modifier;
 						specElem.SetAttribute(s_xmlFieldKey, key.ToString());
 						specElem.SetAttribute(s_xmlFieldModifier, mod.ToString());
 					}
-					specElem.SetAttribute(s_xmlFieldSpecGPIButton, kvp.GPIButton);
+					specElem.SetAttribute(s_xmlFieldSpecGPIButton, specBtn.GPIButton);
 					docRoot.AppendChild(specElem);
 				}
 
